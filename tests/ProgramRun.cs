@@ -1,0 +1,51 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Tests
+{
+    /// <summary>Runs the repository's programs under mono, as their users start them.</summary>
+    static class ProgramRun
+    {
+        public static string RepoFile(string relative)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Program.sln")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            }
+            return Path.Combine(dir, relative);
+        }
+
+        public static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "rt-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static Process Start(string exe, string workDir, string args = "")
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + RepoFile(exe) + "\" " + args)
+            {
+                WorkingDirectory = workDir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true,
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(psi);
+        }
+
+        /// <summary>Runs the program to its end and returns what it printed.</summary>
+        public static string Run(string exe, string workDir, string args = "", int timeoutMs = 60000)
+        {
+            using (Process p = Start(exe, workDir, args))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                if (!p.WaitForExit(timeoutMs)) p.Kill();
+                return output;
+            }
+        }
+    }
+}
