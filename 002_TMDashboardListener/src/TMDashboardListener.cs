@@ -366,9 +366,9 @@ namespace TMDashboardListener
                         {  
                             foreach(XmlNode xml in runList)
                             {
-                                if(xml.InnerXml != null && xml.InnerXml.Trim() != "")
+                                if(xml.InnerText != null && xml.InnerText.Trim() != "")
                                 {  
-                                    if (cmd[1] == xml.InnerXml.Trim())
+                                    if (cmd[1] == xml.InnerText.Trim())
                                     {
                                         found = false;
                                     }
@@ -525,6 +525,8 @@ namespace TMDashboardListener
         [STAThread]
         static void Main()
         {
+            new DashboardListener();
+            Thread.Sleep(Timeout.Infinite);
         }
 
         #region [mysql connection]
