@@ -27,6 +27,7 @@ namespace TMQuickControl
         private static int iModbus_miss  = 0;
 
         private static System.Globalization.NumberFormatInfo nfi = new System.Globalization.NumberFormatInfo();
+        private static System.Globalization.NumberFormatInfo nfiPose = new System.Globalization.NumberFormatInfo { NumberDecimalDigits = 3, NumberGroupSeparator = "" };
 
         private static int str_Count = 0;
         private static IPAddress host = IPAddress.Parse("127.0.0.1");
@@ -254,7 +255,6 @@ namespace TMQuickControl
 		{
 			while (true)
 			{
-                nfi.NumberDecimalDigits = 3;
                 // Open the named pipe.
                 var pipeServer = new NamedPipeServerStream("pipeDynamic", PipeDirection.InOut, 1);
 				pipeServer.WaitForConnection();
@@ -262,12 +262,12 @@ namespace TMQuickControl
 				// Send Robot Position and Tool type
 				while (pipeServer.IsConnected)
 				{
-					ss.WriteString(fRobot_Position[0].ToString("N", nfi) + "," +
-						fRobot_Position[1].ToString("N", nfi) + "," +
-						fRobot_Position[2].ToString("N", nfi) + "," +
-						fRobot_Position[3].ToString("N", nfi) + "," +
-						fRobot_Position[4].ToString("N", nfi) + "," +
-						fRobot_Position[5].ToString("N", nfi));
+					ss.WriteString(fRobot_Position[0].ToString("N", nfiPose) + "," +
+						fRobot_Position[1].ToString("N", nfiPose) + "," +
+						fRobot_Position[2].ToString("N", nfiPose) + "," +
+						fRobot_Position[3].ToString("N", nfiPose) + "," +
+						fRobot_Position[4].ToString("N", nfiPose) + "," +
+						fRobot_Position[5].ToString("N", nfiPose));
 
 					Thread.Sleep(50);
 				}
@@ -340,7 +340,7 @@ namespace TMQuickControl
 			{
 				tcpClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				tcpClient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                tcpClient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+                tcpClient.LingerState = new LingerOption(true, 0);
                 tcpClient.Connect(ipendpoint);
                 Console.WriteLine("Socket Connected!");
             }
@@ -519,7 +519,7 @@ namespace TMQuickControl
                     try
                     {
                         tcpClient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                        tcpClient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+                        tcpClient.LingerState = new LingerOption(true, 0);
                         tcpClient.Connect(ipendpoint);
                     }
                     catch (SocketException ex)
