@@ -8,8 +8,6 @@ namespace HslCommunication
     public class OperateResult
     {
         public bool IsSuccess { get; set; }
-
-        public string Message { get; set; }
     }
 }
 
@@ -25,10 +23,7 @@ namespace HslCommunication.ModBus
         {
             this.ip = ip;
             this.port = port;
-            Station = station;
         }
-
-        public byte Station { get; set; }
 
         /// <summary>Opens the TCP connection to ip:port, closing an earlier one first.</summary>
         public OperateResult ConnectServer()
@@ -40,9 +35,9 @@ namespace HslCommunication.ModBus
                 client.Connect(ip, port);
                 return new OperateResult { IsSuccess = true };
             }
-            catch (SocketException e)
+            catch (SocketException)
             {
-                return new OperateResult { IsSuccess = false, Message = e.Message };
+                return new OperateResult { IsSuccess = false };
             }
         }
     }
