@@ -5,6 +5,7 @@ using System.Text;
 using System.Management;//要手動引用System.Management.dll
 using System.Runtime.InteropServices;//DllImport
 using System.Collections.Generic;
+using TmResMonitor;
 
 namespace TelleVan
 {
@@ -285,6 +286,10 @@ namespace TelleVan
                 else if (protocolType == 1)//ETHERCAT
                 {
                     toolsPath = sCIFX_ETHERCAT_PATH;
+                }
+                else if (protocolType == 2)//ETHERNETIP
+                {
+                    toolsPath = sCIFX_ETHERNETIP_PATH;
                 }
 
                 // Copies every file in the tools folder, not only the firmware and config files,
@@ -1948,43 +1953,43 @@ namespace TelleVan
             Type type = param.GetType();// Get the type of this instance.
             if (type == typeof(cifXUser.DRIVER_INFORMATIONtag))
             {
-                msg = cifXUser.DriverInformation.ToString();
+                msg.Append(cifXUser.DriverInformation.ToString());
             }
             else if (type == typeof(cifXUser.CIFX_DIRECTORYENTRYtag))
             {
-                msg = cifXUser.CifXdirectoryEntry.ToString();
+                msg.Append(cifXUser.CifXdirectoryEntry.ToString());
             }
             else if (type == typeof(cifXUser.SYSTEM_CHANNEL_INFORMATIONtag))
             {
-                msg = cifXUser.SystemChannelInformation.ToString();
+                msg.Append(cifXUser.SystemChannelInformation.ToString());
             }
             else if (type == typeof(cifXUser.SYSTEM_CHANNEL_INFO_BLOCKtag))
             {
-                msg = cifXUser.SystemchannelSystemInfoBlock.ToString();
+                msg.Append(cifXUser.SystemchannelSystemInfoBlock.ToString());
             }
             else if (type == typeof(cifXUser.SYSTEM_CHANNEL_SYSTEM_CONTROL_BLOCKtag))
             {
-                msg = cifXUser.SystemChannelSystemControlBlock.ToString();
+                msg.Append(cifXUser.SystemChannelSystemControlBlock.ToString());
             }
             else if (type == typeof(cifXUser.SYSTEM_CHANNEL_SYSTEM_STATUS_BLOCKtag))
             {
-                msg = cifXUser.SystemChannelSystemStatusBlock.ToString();
+                msg.Append(cifXUser.SystemChannelSystemStatusBlock.ToString());
             }
             else if (type == typeof(cifXUser.BOARD_INFORMATIONtag))
             {
-                msg = cifXUser.BoardInformation.ToString();
+                msg.Append(cifXUser.BoardInformation.ToString());
             }
             else if (type == typeof(cifXUser.CHANNEL_INFORMATIONtag))
             {
-                msg = cifXUser.ChannelInformation.ToString();
+                msg.Append(cifXUser.ChannelInformation.ToString());
             }
             else if (type == typeof(cifXUser.CHANNEL_IO_INFORMATIONtag))
             {
-                msg = cifXUser.ChannelIOInformation.ToString();
+                msg.Append(cifXUser.ChannelIOInformation.ToString());
             }
             else if (type == typeof(cifXUser.NETX_COMMON_STATUS_BLOCKtag))
             {
-                msg = cifXUser.ChannelCommonStatusBlock.ToString();
+                msg.Append(cifXUser.ChannelCommonStatusBlock.ToString());
             }
             CommDataFun.writelog(TAG, msg.ToString(), false);
         }

@@ -660,6 +660,14 @@ namespace TmResMonitor
             }
         }
 
+        /// <summary>
+        /// True once the folder exists, checking again until timeout_ms has passed.
+        /// </summary>
+        public static bool IsDirectoryExists(string path, int timeout_ms)
+        {
+            return SpinWait.SpinUntil(() => Directory.Exists(path), timeout_ms);
+        }
+
         public void log(StringBuilder sb)
         {
             try
