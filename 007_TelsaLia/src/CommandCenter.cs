@@ -136,7 +136,7 @@ namespace TelsaLia
             else
             {
                 cmd = line.Substring(0, index).Trim();
-                parameter = line.Substring(index).Trim(new char[] { '=' });
+                parameter = line.Substring(index + 1);
             }
 
 
