@@ -106,12 +106,14 @@ namespace Tests
             try
             {
                 Send(Text("RUNDashborad,flow1"));
-                var accept = rms.AcceptTcpClientAsync();
-                Assert.True(accept.Wait(5000));
-                byte[] buffer = new byte[64];
-                accept.Result.GetStream().ReadTimeout = 5000;
-                int n = accept.Result.GetStream().Read(buffer, 0, buffer.Length);
-                Assert.Equal(Text("RUNDashborad,flow1"), new ArraySegment<byte>(buffer, 0, n));
+                Assert.True(SpinWait.SpinUntil(rms.Pending, 5000));
+                using (TcpClient forwarded = rms.AcceptTcpClient())
+                {
+                    byte[] buffer = new byte[64];
+                    forwarded.GetStream().ReadTimeout = 5000;
+                    int n = forwarded.GetStream().Read(buffer, 0, buffer.Length);
+                    Assert.Equal(Text("RUNDashborad,flow1"), new ArraySegment<byte>(buffer, 0, n));
+                }
             }
             finally
             {

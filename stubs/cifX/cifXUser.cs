@@ -276,28 +276,26 @@ namespace TelleVan
 
         public int xChannelConfigLock(uint command, ref uint state, uint timeout)
         {
-            if (!channelOpen) return cifxBase.CIFX_INVALID_HANDLE;
-            if (command == CIFX_CONFIGURATION_LOCK || command == CIFX_CONFIGURATION_UNLOCK) configLocked = command == CIFX_CONFIGURATION_LOCK;
-            else if (command != CIFX_CONFIGURATION_GETLOCKSTATE) return cifxBase.CIFX_INVALID_COMMAND;
-            state = configLocked ? 1u : 0u;
-            return cifxBase.CIFX_NO_ERROR;
+            return SetOrRead(command, CIFX_CONFIGURATION_LOCK, CIFX_CONFIGURATION_UNLOCK, CIFX_CONFIGURATION_GETLOCKSTATE, ref configLocked, ref state);
         }
 
         public int xChannelHostState(uint command, ref uint state, uint timeout)
         {
-            if (!channelOpen) return cifxBase.CIFX_INVALID_HANDLE;
-            if (command == CIFX_HOST_STATE_READY || command == CIFX_HOST_STATE_NOT_READY) hostReady = command == CIFX_HOST_STATE_READY;
-            else if (command != CIFX_HOST_STATE_READ) return cifxBase.CIFX_INVALID_COMMAND;
-            state = hostReady ? 1u : 0u;
-            return cifxBase.CIFX_NO_ERROR;
+            return SetOrRead(command, CIFX_HOST_STATE_READY, CIFX_HOST_STATE_NOT_READY, CIFX_HOST_STATE_READ, ref hostReady, ref state);
         }
 
         public int xChannelBusState(uint command, ref uint state, uint timeout)
         {
+            return SetOrRead(command, CIFX_BUS_STATE_ON, CIFX_BUS_STATE_OFF, CIFX_BUS_STATE_GETSTATE, ref busOn, ref state);
+        }
+
+        /// <summary>Sets a channel flag on or off, or only reads it, and reports it as 1 or 0.</summary>
+        private static int SetOrRead(uint command, uint on, uint off, uint read, ref bool flag, ref uint state)
+        {
             if (!channelOpen) return cifxBase.CIFX_INVALID_HANDLE;
-            if (command == CIFX_BUS_STATE_ON || command == CIFX_BUS_STATE_OFF) busOn = command == CIFX_BUS_STATE_ON;
-            else if (command != CIFX_BUS_STATE_GETSTATE) return cifxBase.CIFX_INVALID_COMMAND;
-            state = busOn ? 1u : 0u;
+            if (command == on || command == off) flag = command == on;
+            else if (command != read) return cifxBase.CIFX_INVALID_COMMAND;
+            state = flag ? 1u : 0u;
             return cifxBase.CIFX_NO_ERROR;
         }
 
