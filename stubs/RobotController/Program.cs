@@ -38,13 +38,14 @@ namespace RobotController
             while ((line = Console.ReadLine()) != null)
             {
                 string[] f = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (f.Length != 2 && f.Length != 6) continue;
                 lock (stateLock)
                 {
                     if (f.Length == 6)
                     {
                         for (int i = 0; i < 6; i++) pose[i] = double.Parse(f[i], CultureInfo.InvariantCulture);
                     }
-                    else if (f.Length == 2)
+                    else
                     {
                         stick = int.Parse(f[0]);
                         freebot = int.Parse(f[1]);
@@ -52,6 +53,8 @@ namespace RobotController
                 }
                 Console.WriteLine("state [" + string.Join(",", f) + "]");
             }
+            // Without a console to type on, it goes on serving with the state it has.
+            Thread.Sleep(Timeout.Infinite);
         }
 
         static void Serve(Socket client)
