@@ -24,9 +24,9 @@ namespace Tests
             return dir;
         }
 
-        public static Process Start(string exe, string workDir, string args = "")
+        public static Process Start(string exe, string workDir)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + RepoFile(exe) + "\" " + args)
+            var psi = new ProcessStartInfo("mono", "\"" + RepoFile(exe) + "\"")
             {
                 WorkingDirectory = workDir,
                 UseShellExecute = false,
@@ -38,12 +38,12 @@ namespace Tests
         }
 
         /// <summary>Runs the program to its end and returns what it printed.</summary>
-        public static string Run(string exe, string workDir, string args = "", int timeoutMs = 60000)
+        public static string Run(string exe, string workDir)
         {
-            using (Process p = Start(exe, workDir, args))
+            using (Process p = Start(exe, workDir))
             {
                 string output = p.StandardOutput.ReadToEnd();
-                if (!p.WaitForExit(timeoutMs)) p.Kill();
+                if (!p.WaitForExit(60000)) p.Kill();
                 return output;
             }
         }
