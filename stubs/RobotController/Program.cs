@@ -4,7 +4,7 @@
 // target, 1538 adds the offsets (payload ["acc","x","y","z","rx","ry","rz"]). 2054 is answered with
 // [x,y,z,rx,ry,rz] and 2064 with [stick,freebot], each a 32-byte header then the text. The
 // stick/FreeBot state is typed on the console as two numbers, "stick freebot" (stick: 16 minus,
-// 8 plus, 4 stop; freebot odd = held); six numbers typed set the pose.
+// 8 plus, 4 stop; freebot odd = held); six numbers typed set the pose. Other lines are ignored.
 using System;
 using System.Globalization;
 using System.Net;
@@ -39,16 +39,26 @@ namespace RobotController
             {
                 string[] f = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (f.Length != 2 && f.Length != 6) continue;
+                double[] values = new double[6];
+                int[] state = new int[2];
+                bool numbers = true;
+                for (int i = 0; i < f.Length; i++)
+                {
+                    numbers &= f.Length == 6
+                        ? double.TryParse(f[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out values[i])
+                        : int.TryParse(f[i], out state[i]);
+                }
+                if (!numbers) continue;
                 lock (stateLock)
                 {
                     if (f.Length == 6)
                     {
-                        for (int i = 0; i < 6; i++) pose[i] = double.Parse(f[i], CultureInfo.InvariantCulture);
+                        values.CopyTo(pose, 0);
                     }
                     else
                     {
-                        stick = int.Parse(f[0]);
-                        freebot = int.Parse(f[1]);
+                        stick = state[0];
+                        freebot = state[1];
                     }
                 }
                 Console.WriteLine("state [" + string.Join(",", f) + "]");
@@ -64,31 +74,31 @@ namespace RobotController
             int n;
             try
             {
-            while ((n = client.Receive(chunk)) > 0)
-            {
-                byte[] joined = new byte[buffer.Length + n];
-                buffer.CopyTo(joined, 0);
-                Array.Copy(chunk, 0, joined, buffer.Length, n);
-                buffer = joined;
-                while (buffer.Length >= 24)
+                while ((n = client.Receive(chunk)) > 0)
                 {
-                    int length = Convert.ToInt32(Encoding.ASCII.GetString(buffer, 11, 8), 16);
-                    if (buffer.Length < 24 + length) break;
-                    int command = Convert.ToInt32(Encoding.ASCII.GetString(buffer, 6, 4), 16);
-                    string payload = Encoding.UTF8.GetString(buffer, 24, length);
-                    byte[] rest = new byte[buffer.Length - 24 - length];
-                    Array.Copy(buffer, 24 + length, rest, 0, rest.Length);
-                    buffer = rest;
-                    Console.WriteLine(command + " " + payload);
-                    string answer = Handle(command, payload);
-                    if (answer != null)
+                    byte[] joined = new byte[buffer.Length + n];
+                    buffer.CopyTo(joined, 0);
+                    Array.Copy(chunk, 0, joined, buffer.Length, n);
+                    buffer = joined;
+                    while (buffer.Length >= 24)
                     {
-                        byte[] reply = new byte[32 + Encoding.UTF8.GetByteCount(answer)];
-                        Encoding.UTF8.GetBytes(answer, 0, answer.Length, reply, 32);
-                        client.Send(reply);
+                        int length = Convert.ToInt32(Encoding.ASCII.GetString(buffer, 11, 8), 16);
+                        if (buffer.Length < 24 + length) break;
+                        int command = Convert.ToInt32(Encoding.ASCII.GetString(buffer, 6, 4), 16);
+                        string payload = Encoding.UTF8.GetString(buffer, 24, length);
+                        byte[] rest = new byte[buffer.Length - 24 - length];
+                        Array.Copy(buffer, 24 + length, rest, 0, rest.Length);
+                        buffer = rest;
+                        Console.WriteLine(command + " " + payload);
+                        string answer = Handle(command, payload);
+                        if (answer != null)
+                        {
+                            byte[] reply = new byte[32 + Encoding.UTF8.GetByteCount(answer)];
+                            Encoding.UTF8.GetBytes(answer, 0, answer.Length, reply, 32);
+                            client.Send(reply);
+                        }
                     }
                 }
-            }
             }
             catch (SocketException)
             {
