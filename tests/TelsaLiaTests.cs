@@ -162,6 +162,7 @@ namespace Tests
             Assert.Equal("", Command("ComJump=1"));
             Assert.Equal("", TelsaLiaFixture.Read(fx.Device, 0));
             string log = File.ReadAllText(LogFile());
+            Assert.Contains("LOG Program start with parameters:port " + TelsaLiaFixture.Port + " log", log);
             Assert.Contains("LOG Invalid parameter:1 9600 n 8", log);
             Assert.Contains("LOG Invalid baudrate:fast", log);
             Assert.Contains("LOG Invalid ParityCheck:x", log);

@@ -4,7 +4,7 @@ using System.IO;
 namespace TelsaLia
 {
     /// <summary>
-    /// When IsLogToFile is set, each call appends one time-stamped line, marked by its kind, to
+    /// While IsLogToFile is set (as it is at start), each call appends one time-stamped line, marked by its kind, to
     /// TelsaLia_yyyyMMdd.log in the working folder: LOG program messages and errors, CON console
     /// commands, TCP network commands, INP other commands, ACK replies.
     /// </summary>
@@ -12,7 +12,7 @@ namespace TelsaLia
     {
         private static readonly object lockObj = new object();
 
-        public static bool IsLogToFile { get; set; }
+        public static bool IsLogToFile { get; set; } = true;
 
         public static void log(string msg) { Write("LOG", msg); }
 
