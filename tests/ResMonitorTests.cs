@@ -63,10 +63,21 @@ namespace Tests
             type.GetProperty("LogWritePeriod").SetValue(logger, 0);
             type.GetMethod("log", new[] { typeof(string) }).Invoke(logger, new object[] { "first row over ten bytes\n" });
             string today = Path.Combine(dir, "t_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
-            Assert.True(SpinWait.SpinUntil(() => File.Exists(today) && File.ReadAllText(today).Contains("first"), 5000));
+            // Read sharing the file as the logger does, so a read never makes its write or rename
+            // fail; the file may be renamed before it is opened, and that read counts as "not yet".
+            Func<string, bool> holds = text =>
+            {
+                try
+                {
+                    using (var reader = new StreamReader(new FileStream(today, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                        return reader.ReadToEnd().Contains(text);
+                }
+                catch (IOException) { return false; }
+            };
+            Assert.True(SpinWait.SpinUntil(() => holds("first"), 5000));
             Thread.Sleep(1100);
             type.GetMethod("log", new[] { typeof(string) }).Invoke(logger, new object[] { "second row\n" });
-            Assert.True(SpinWait.SpinUntil(() => File.Exists(today) && File.ReadAllText(today).Contains("second"), 5000));
+            Assert.True(SpinWait.SpinUntil(() => holds("second"), 5000));
             ((IDisposable)logger).Dispose();
 
             string[] files = Directory.GetFiles(dir).OrderBy(f => f.Length).ToArray();
