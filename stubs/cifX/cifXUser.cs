@@ -38,20 +38,20 @@ namespace TelleVan
         public uint CIFX_CMD_READ_DATA = 1;
         public uint CIFX_CMD_WRITE_DATA = 2;
 
-        public struct DRIVER_INFORMATIONtag { public byte[] abDriverVersion; public uint ulBoardCnt; }
-        public struct BOARD_INFORMATIONtag { public byte[] abBoardName; public uint ulBoardID; public uint ulChannelCnt; }
+        public struct DRIVER_INFORMATIONtag { }
+        public struct BOARD_INFORMATIONtag { public byte[] abBoardName; }
         public struct CHANNEL_INFORMATIONtag
         {
             public byte[] abFWName;
             public uint ulDeviceNumber, ulSerialNumber, ulChannelError, ulIOInAreaCnt, ulIOOutAreaCnt;
         }
-        public struct CHANNEL_IO_INFORMATIONtag { public uint ulTotalSize, ulReserved, ulIOMode; }
-        public struct NETX_COMMON_STATUS_BLOCKtag { public uint ulCommunicationCOS, ulCommunicationState, ulCommunicationError; }
+        public struct CHANNEL_IO_INFORMATIONtag { public uint ulTotalSize, ulReserved; }
+        public struct NETX_COMMON_STATUS_BLOCKtag { public uint ulCommunicationCOS, ulCommunicationState; }
         public struct NETX_CONTROL_BLOCKtag { public uint ulApplicationCOS, ulDeviceWatchdog; }
-        public struct SYSTEM_CHANNEL_INFORMATIONtag { public uint ulSystemError, ulDeviceNumber, ulSerialNumber; }
+        public struct SYSTEM_CHANNEL_INFORMATIONtag { public uint ulDeviceNumber, ulSerialNumber; }
         public struct SYSTEM_CHANNEL_INFO_BLOCKtag { public uint ulDeviceNumber, ulSerialNumber; }
-        public struct SYSTEM_CHANNEL_SYSTEM_CONTROL_BLOCKtag { public uint ulSystemCommandCOS; }
-        public struct SYSTEM_CHANNEL_SYSTEM_STATUS_BLOCKtag { public uint ulSystemCOS, ulSystemStatus, ulSystemError; }
+        public struct SYSTEM_CHANNEL_SYSTEM_CONTROL_BLOCKtag { }
+        public struct SYSTEM_CHANNEL_SYSTEM_STATUS_BLOCKtag { public uint ulSystemCOS, ulSystemStatus; }
         public struct CIFX_DIRECTORYENTRYtag { public uint hList; public byte[] szFilename; public byte bFiletype; public uint ulFilesize; }
 
         public static DRIVER_INFORMATIONtag DriverInformation;
@@ -105,7 +105,7 @@ namespace TelleVan
         public int xDriverGetInformation()
         {
             if (!driverOpen) return cifxBase.CIFX_DRV_NOT_OPENED;
-            DriverInformation = new DRIVER_INFORMATIONtag { abDriverVersion = Encoding.ASCII.GetBytes("cifX stand-in 1.0\0"), ulBoardCnt = 1 };
+            DriverInformation = new DRIVER_INFORMATIONtag();
             return cifxBase.CIFX_NO_ERROR;
         }
 
@@ -113,7 +113,7 @@ namespace TelleVan
         {
             if (!driverOpen) return cifxBase.CIFX_DRV_NOT_OPENED;
             if (board > 0) return cifxBase.CIFX_NO_MORE_ENTRIES;
-            BoardInformation = new BOARD_INFORMATIONtag { abBoardName = Name(BoardName, 16), ulBoardID = 0, ulChannelCnt = 1 };
+            BoardInformation = new BOARD_INFORMATIONtag { abBoardName = Name(BoardName, 16) };
             return cifxBase.CIFX_NO_ERROR;
         }
 
@@ -311,7 +311,7 @@ namespace TelleVan
             if (!channelOpen) return cifxBase.CIFX_INVALID_HANDLE;
             if (command != CIFX_CMD_READ_DATA) return cifxBase.CIFX_INVALID_COMMAND;
             if (offset + length > Marshal.SizeOf(typeof(NETX_COMMON_STATUS_BLOCKtag))) return cifxBase.CIFX_INVALID_ACCESS_SIZE;
-            ChannelCommonStatusBlock = new NETX_COMMON_STATUS_BLOCKtag { ulCommunicationState = CommunicationState, ulCommunicationError = channelError };
+            ChannelCommonStatusBlock = new NETX_COMMON_STATUS_BLOCKtag { ulCommunicationState = CommunicationState };
             return cifxBase.CIFX_NO_ERROR;
         }
 
