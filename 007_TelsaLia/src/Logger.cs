@@ -4,9 +4,9 @@ using System.IO;
 namespace TelsaLia
 {
     /// <summary>
-    /// While IsLogToFile is set (as it is at start), each call appends one time-stamped line, marked by its kind, to
-    /// TelsaLia_yyyyMMdd.log in the working folder: LOG program messages and errors, CON console
-    /// commands, TCP network commands, INP other commands, ACK replies.
+    /// While IsLogToFile is set (as it is at start), each call appends one time-stamped line,
+    /// marked by its kind, to TelsaLia_yyyyMMdd.log in the working folder: LOG program messages and
+    /// errors, CON console commands, TCP network commands, INP other commands, ACK replies.
     /// </summary>
     public static class Logger
     {
