@@ -24,7 +24,8 @@ namespace Tests
             return dir;
         }
 
-        public static Process Start(string exe, string workDir)
+        /// <summary>Starts the program; culture, if given, is the locale it runs in (LC_ALL).</summary>
+        public static Process Start(string exe, string workDir, string culture = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + RepoFile(exe) + "\"")
             {
@@ -34,6 +35,7 @@ namespace Tests
                 RedirectStandardInput = true,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (culture != null) psi.EnvironmentVariables["LC_ALL"] = culture;
             return Process.Start(psi);
         }
 

@@ -5,13 +5,17 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using TMQuickControl;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The robot controller stand-in and TMQuickControl, started as the README says.</summary>
+    /// <summary>
+    /// The robot controller stand-in and TMQuickControl, started as the README says, the service in
+    /// a culture whose decimal separator is a comma.
+    /// </summary>
     public class QuickControlFixture : IDisposable
     {
         public readonly string Folder = ProgramRun.NewFolder();
@@ -25,7 +29,7 @@ namespace Tests
             robot.OutputDataReceived += (s, e) => { lock (commands) commands.Add(e.Data); };
             robot.BeginOutputReadLine();
             Assert.True(SpinWait.SpinUntil(() => Received(l => l.StartsWith("listening")), 10000));
-            control = ProgramRun.Start("003_TMQuickControl/bin/Debug/TMQuickControl.exe", Folder);
+            control = ProgramRun.Start("003_TMQuickControl/bin/Debug/TMQuickControl.exe", Folder, "de_DE.UTF-8");
             control.OutputDataReceived += (s, e) => { };
             control.BeginOutputReadLine();
         }
@@ -171,8 +175,24 @@ namespace Tests
             qc.Clear();
             QuickControlFixture.Request("pipeStatic1", "11:JoyStick", false);
             Assert.Equal("JoyStick", Ask("1:"));
-            Assert.True(qc.WaitFor(l => l.StartsWith("1537 [\"0.01\",\"-")));
+            Assert.True(qc.WaitFor(l => Regex.IsMatch(l, "^1537 \\[\"0\\.01\",\"-[0-9.]+\",\"0\",")));
             File.Delete(Path.Combine(qc.Folder, "joystick.txt"));
+        }
+
+        [Fact]
+        public void JoystickLostDuringAContinuousRotaryJogDoesNotHangTheService()
+        {
+            // Buttons 1 and 2 held: continuous jog of the rotary axes, X stick fully left.
+            File.WriteAllText(Path.Combine(qc.Folder, "joystick.txt"), "0 32767 3");
+            qc.Clear();
+            QuickControlFixture.Request("pipeStatic1", "11:JoyStick", false);
+            Assert.True(qc.WaitFor(l => l.StartsWith("1538 [\"0.01\",\"0\",\"0\",\"0\",\"-179\"")));
+            Assert.True(qc.WaitFor(l => l.StartsWith("1540")));
+            File.Delete(Path.Combine(qc.Folder, "joystick.txt"));
+            QuickControlFixture.Request("pipeStatic1", "11:StickMove", false);
+            Thread.Sleep(1500);
+            qc.Clear();
+            Assert.True(qc.WaitFor(l => l.StartsWith("2064")));
         }
 
         [Fact]
@@ -207,6 +227,15 @@ namespace Tests
             double a = 0, b = 0, c = 0;
             new Quaternion(30, 20, 10).toEuler(ref a, ref b, ref c);
             Assert.Equal(new[] { 30.0, 20.0, 10.0 }, new[] { a, b, c }.Select(v => Math.Round(v, 9)));
+        }
+
+        [Fact]
+        public void SlerpBetweenEqualOrientationsGivesThatOrientation()
+        {
+            // Its dot product with itself rounds to just above 1.
+            Quaternion q = new Quaternion(0, 84, 10);
+            Quaternion same = new Quaternion(q);
+            Assert.True(q.slerp(ref same, 0.5, 1e-6).isApprox(q));
         }
 
         [Fact]

@@ -338,6 +338,7 @@ namespace TMQuickControl
 
 			try
 			{
+				tcpClient.Close();
 				tcpClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				tcpClient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 tcpClient.LingerState = new LingerOption(true, 0);
@@ -372,8 +373,7 @@ namespace TMQuickControl
                 byte CPM_byte_0 = (byte)2; //SendID
                 byte[] bSendKMP = new byte[24 + bpy.Length];
                 bSendKMP[0] = CPM_byte_0;                //Type, 1 : Primary, 2 : Script/Listen
-                str_Count++;
-                String str_cn = str_Count.ToString("X4");
+                String str_cn = (Interlocked.Increment(ref str_Count) & 0xFFFF).ToString("X4");
                 byte[] bstr_cn = Encoding.UTF8.GetBytes(str_cn);
                 Array.Copy(bstr_cn, 0, bSendKMP, 1, bstr_cn.Length);
                 byte CPM_byte_Resver = (byte)',';
@@ -544,8 +544,7 @@ namespace TMQuickControl
                         byte CPM_byte_0 = (byte)2; //SendID
                         byte[] bSendKMP = new byte[24 + bpy.Length];
                         bSendKMP[0] = CPM_byte_0;                //Type, 1 : Primary, 2 : Script/Listen
-                        str_Count++;
-                        String str_cn = str_Count.ToString("X4");
+                        String str_cn = (Interlocked.Increment(ref str_Count) & 0xFFFF).ToString("X4");
                         byte[] bstr_cn = Encoding.UTF8.GetBytes(str_cn);
                         Array.Copy(bstr_cn, 0, bSendKMP, 1, bstr_cn.Length);
                         byte CPM_byte_Resver = (byte)',';
@@ -635,6 +634,7 @@ namespace TMQuickControl
                 {
                     TM_Robot_CMD_Write(265, "[\"False\",\"56\"]");
                     Byte[] bytesReceived = new Byte[1024];
+                    tcpClient.ReceiveTimeout = 1000;    // set wait for data to 1s
                     int bytes = tcpClient.Receive(bytesReceived); //read
                     string test_ = Encoding.UTF8.GetString(bytesReceived, 32, 4);
                     if (!string.IsNullOrEmpty(test_))

@@ -155,9 +155,9 @@ namespace TMQuickControl
             Thread.Sleep(500);
             JOYCAPS_size = Marshal.SizeOf(typeof(JOYCAPS));
             jsx.dwSize = Marshal.SizeOf(typeof(JOYINFOEX));
-            // 0x0080 is JOY_RETURNBUTTONS, so only the button field of jsx is guaranteed to be
-            // filled on the reads made here.
-            jsx.dwFlags = 0x0080;
+            // 0x00FF is JOY_RETURNALL, so the axes and the buttons of jsx are filled on the reads
+            // made here.
+            jsx.dwFlags = 0x00FF;
             while (true)
             {
                 try
@@ -175,7 +175,7 @@ namespace TMQuickControl
                         }
                         else
                         {
-                            continue;
+                            info.JoyEx = false;
                         }
                         info.ButtonCount = joycap.wNumButtons;          //button number
                         info.Button_old = 0;                            //initialize old button
@@ -218,17 +218,20 @@ namespace TMQuickControl
                 int xpos, ypos;
 
                 // A device with JoyEx false is read through the older joyGetPos; InitJoy sets
-                // JoyEx true for every device it adds.
+                // JoyEx false for a device whose extended read failed. A failed read gives no
+                // events.
                 if (!info.JoyEx)
                 {
-                    joyGetPos(id, ref js);
+                    if (joyGetPos(id, ref js) != JOYERR_NOERROR)
+                        continue;
                     btnpos = js.wButtons;
                     xpos = js.wXpos;
                     ypos = js.wYpos;
                 }
                 else
                 {
-                    joyGetPosEx(id, ref jsx);
+                    if (joyGetPosEx(id, ref jsx) != JOYERR_NOERROR)
+                        continue;
                     btnpos = jsx.dwButtons;
                     xpos = jsx.dwXpos;
                     ypos = jsx.dwYpos;

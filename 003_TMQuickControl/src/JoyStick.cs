@@ -100,9 +100,9 @@ namespace TMQuickControl
             {
                 // The button mask is written as 8 binary digits, most significant first, so
                 // binary[7] is button 1 (bit 0), binary[6] is button 2, binary[3] is button 5 and
-                // binary[1] is button 7. A mask wider than 8 bits is not padded or cut, which
-                // shifts every index.
-                binary = System.Convert.ToString(JoyParameter.jsx.dwButtons, 2).PadLeft(8, '0').ToArray();
+                // binary[1] is button 7. Buttons above 8 are masked off, so the indexes stay
+                // fixed.
+                binary = System.Convert.ToString(JoyParameter.jsx.dwButtons & 0xFF, 2).PadLeft(8, '0').ToArray();
                 int iCount = 0;
                 string[] Pos_Send = new string[7];
                 float[] Pos = new float[6];
@@ -542,8 +542,8 @@ namespace TMQuickControl
         /// <summary>
         /// Runs while a jog button or stick direction is held. Every 40 ms it sends 1540 (start
         /// beacon) and reads 2054. Once the input goes back past its threshold it sends 1541 (stop
-        /// beacon) and returns. It also returns quietly if the joystick read fails, and in that
-        /// case no stop is sent.
+        /// beacon) and returns. It also returns quietly if the joystick read fails, clearing
+        /// Moving_Status, and in that case no stop is sent.
         /// </summary>
         public static void Move_Thread()
         {
@@ -555,8 +555,11 @@ namespace TMQuickControl
             {
                 int iRet = JoyParameter.joyGetPosEx(JoyParameter.joyId, ref JoyParameter.jsx);
                 if (iRet != JoyParameter.JOYERR_NOERROR)
+                {
+                    Moving_Status = false;
                     return;
-                binary = System.Convert.ToString(JoyParameter.jsx.dwButtons, 2).PadLeft(8, '0').ToArray();
+                }
+                binary = System.Convert.ToString(JoyParameter.jsx.dwButtons & 0xFF, 2).PadLeft(8, '0').ToArray();
 
                 // The release thresholds are the same 10000 and 60000 used to start, so there is
                 // no hysteresis between starting and stopping.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -10,6 +11,10 @@ namespace TMQuickControl
 
         static void Main()
         {
+            // The robot's commands and replies, the pipe messages and the step texts use '.'
+            // decimals whatever the machine's culture is.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Thread PipeReadThread = new Thread(Communicate.CommAlive);
             Thread PipeWriteThread = new Thread(Communicate.CommShadowStaticRead);
             Thread PipeDynamicThread = new Thread(Communicate.CommShadowDynamicWrite);

@@ -933,7 +933,7 @@ namespace TMQuickControl
 			// val is the 4D dot product, which is the cosine of the angle between the two
 			// orientations. Its Acos is that angle.
 			double val = w * Qd.w + x * Qd.x + y * Qd.y + z * Qd.z;
-			val = Math.Acos(val);
+			val = Math.Acos(Math.Max(-1.0, Math.Min(1.0, val)));
 			// t near 0 or 1 returns an endpoint itself rather than a new instance, so callers may
 			// receive this or Qd by reference.
 			if(t < prec)

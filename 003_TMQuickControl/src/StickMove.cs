@@ -757,7 +757,7 @@ namespace TMQuickControl
 					Console.WriteLine("RY Only");
 					break;
 				case 6 :
-					SendStr = new string[7] {"true", "false", "false", "false", "false", "false", "true"};
+					SendStr = new string[7] {"false", "false", "false", "false", "false", "false", "true"};
 					iLockAxis_Status = 6;
 					LightFlash("Short1");
 					Console.WriteLine("RZ Only");
