@@ -86,7 +86,7 @@ namespace QuavaVia
         {
             try
             {
-                NamedPipeClientStream pipeStaticWriteStream = new NamedPipeClientStream(".", "pipeStatic1",
+                using NamedPipeClientStream pipeStaticWriteStream = new NamedPipeClientStream(".", "pipeStatic1",
                     PipeDirection.InOut,
                     PipeOptions.None,
                     TokenImpersonationLevel.Impersonation);
@@ -331,9 +331,11 @@ namespace QuavaVia
                 len = ioStream.ReadByte() * 256;
                 len += ioStream.ReadByte();
                 var inBuffer = new byte[len];
-                // A single Read may return fewer than len bytes, and any bytes not filled stay
-                // zero in the decoded text.
-                ioStream.Read(inBuffer, 0, len);
+                // A single Read may return fewer than len bytes, so it reads until the message is
+                // in or the stream ends.
+                int got = 0, n;
+                while (got < len && (n = ioStream.Read(inBuffer, got, len - got)) > 0)
+                    got += n;
 
                 return streamEncoding.GetString(inBuffer);
             }

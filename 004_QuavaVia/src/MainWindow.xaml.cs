@@ -331,14 +331,14 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepLinItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepLin.SelectedValue);
+            regVaule = Convert.ToSingle(cbLowStepLin.SelectedValue, nfi);
             // The low linear step only grows while it is below 1. For example, 0.9 goes to 1.0 and
             // then stops.
             if (regVaule >= 1)
                 return;
             // Math.Round to one decimal removes float drift, so 0.3f + 0.1 shows as "0.4" and not
             // "0.39999". The format object nfi is built from a fresh NumberFormatInfo, so "." is
-            // the separator whatever the machine culture is.
+            // the separator whatever the machine culture is; the item texts are read back with it.
             cbLowStepLinItem.Content = Math.Round(regVaule + 0.1, 1).ToString("N", nfi);
             if (cbLowStepLin.Items.Count > 4)
             {
@@ -361,9 +361,9 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepLinItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepLin.SelectedValue);
+            regVaule = Convert.ToSingle(cbLowStepLin.SelectedValue, nfi);
             // The low step floor is 0.1, so the smallest reachable value is 0.1.
-            if (regVaule <= 0.1)
+            if (regVaule <= 0.1f)
                 return;
             cbLowStepLinItem.Content = Math.Round(regVaule - 0.1, 1).ToString("N", nfi);
             if (cbLowStepLin.Items.Count>4)
@@ -381,7 +381,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepLinItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepLin.SelectedValue);
+            regVaule = Convert.ToSingle(cbHighStepLin.SelectedValue, nfi);
             if (regVaule >= 5)
                 return;
             cbHighStepLinItem.Content = Math.Round(regVaule + 0.5, 1).ToString("N", nfi);
@@ -400,7 +400,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepLinItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepLin.SelectedValue);
+            regVaule = Convert.ToSingle(cbHighStepLin.SelectedValue, nfi);
             // The high step moves in 0.5 steps between 1.0 and 5.0. For example, 1.5 goes down to
             // 1.0, and 1.0 is refused.
             if (regVaule <= 1)
@@ -421,7 +421,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepLinItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepLin.SelectedValue);
+            regVaule = Convert.ToSingle(cbDisStepLin.SelectedValue, nfi);
             if (regVaule >= 5)
                 return;
             cbDisStepLinItem.Content = Math.Round(regVaule + 0.5, 1).ToString("N", nfi);
@@ -440,7 +440,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepLinItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepLin.SelectedValue);
+            regVaule = Convert.ToSingle(cbDisStepLin.SelectedValue, nfi);
             // The distance step may go down to 0 but not below. For example, 0.5 goes to 0.0, and
             // 0.0 is refused.
             if (regVaule <= 0)
@@ -461,7 +461,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepRotItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepRot.SelectedValue);
+            regVaule = Convert.ToSingle(cbLowStepRot.SelectedValue, nfi);
             if (regVaule >= 1)
                 return;
             cbLowStepRotItem.Content = Math.Round(regVaule + 0.1, 1).ToString("N", nfi);
@@ -480,8 +480,8 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepRotItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepRot.SelectedValue);
-            if (regVaule <= 0.1)
+            regVaule = Convert.ToSingle(cbLowStepRot.SelectedValue, nfi);
+            if (regVaule <= 0.1f)
                 return;
             cbLowStepRotItem.Content = Math.Round(regVaule - 0.1, 1).ToString("N", nfi);
             if (cbLowStepRot.Items.Count > 4)
@@ -499,7 +499,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepRotItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepRot.SelectedValue);
+            regVaule = Convert.ToSingle(cbHighStepRot.SelectedValue, nfi);
             if (regVaule >= 5)
                 return;
             cbHighStepRotItem.Content = Math.Round(regVaule + 0.5, 1).ToString("N", nfi);
@@ -518,7 +518,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepRotItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepRot.SelectedValue);
+            regVaule = Convert.ToSingle(cbHighStepRot.SelectedValue, nfi);
             if (regVaule <= 1)
                 return;
             cbHighStepRotItem.Content = Math.Round(regVaule - 0.5, 1).ToString("N", nfi);
@@ -537,7 +537,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepRotItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepRot.SelectedValue);
+            regVaule = Convert.ToSingle(cbDisStepRot.SelectedValue, nfi);
             if (regVaule >= 5)
                 return;
             // The rotary distance moves in whole steps of 1 between 0 and 5. For example, 4.0 goes
@@ -558,7 +558,7 @@ namespace QuavaVia
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepRotItem = new ComboBoxItem();
             float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepRot.SelectedValue);
+            regVaule = Convert.ToSingle(cbDisStepRot.SelectedValue, nfi);
             if (regVaule <= 0)
                 return;
             cbDisStepRotItem.Content = Math.Round(regVaule - 1, 1).ToString("N", nfi);
