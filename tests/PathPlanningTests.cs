@@ -55,6 +55,12 @@ namespace Tests
             double[] end = tr.CalPosAt(tr.getTm());
             Assert.Equal(3, end[0], 6);
             Assert.Equal(4, end[1], 6);
+            // Built empty and given its points through the setters.
+            Translation set = new Translation();
+            set.setStartPoint(new double[] { 0, 0, 0 });
+            set.setEndPoint(new double[] { 3, 4, 0 });
+            Assert.Equal(new double[] { 0, 0, 0 }, set.CalPosAt(0, 0, 1, 2, 10));
+            Assert.Equal(end, set.CalPosAt(set.getTm()));
         }
 
         [Fact]
@@ -66,6 +72,19 @@ namespace Tests
             Assert.Equal(30, or.getTheda(), 6);
             double[] end = or.CalOrientAt(or.getTm(), 0, 30, 100, 1000);
             Assert.Equal(30, end[1], 6);
+            // A half turn: the end matrix is reached about the right axis.
+            Orientation half = new Orientation(new double[] { 0, 0, 0 }, new double[] { -180, 0, -90 });
+            Assert.Equal(180, half.getTheda(), 6);
+            half.CalOrientAt(0, 0, 30, 100, 1000);
+            half.CalOrientAt(half.getTm(), 0, 30, 100, 1000);
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    Assert.Equal(half.getR2(i, j), half.getR(i, j), 6);
+            // Equal orientations whose relative rotation's trace rounds to just above 3.
+            double[] same = { -170, 8, -27 };
+            Orientation none = new Orientation(same, same);
+            Assert.Equal(0, none.getTheda());
+            Assert.Equal(same, none.CalOrientByFraction(0.5));
         }
 
         [Fact]
@@ -94,6 +113,38 @@ namespace Tests
             Assert.Equal(10, end[0], 6);
             Assert.Equal(10, end[1], 6);
             Assert.Equal(10, end[2], 6);
+            // Velocity and acceleration are the derivatives of the blended position.
+            const double h = 1e-4;
+            for (double t = 0.3; t < path.getTtotal(); t += 0.7)
+            {
+                double[] before = path.posBlendingAt(t - h, 10, 50, 500), after = path.posBlendingAt(t + h, 10, 50, 500);
+                double[] vBefore = path.velBlendingAt(t - h, 10, 50, 500), vAfter = path.velBlendingAt(t + h, 10, 50, 500);
+                double[] vel = path.velBlendingAt(t, 10, 50, 500), acc = path.accBlendingAt(t, 10, 50, 500);
+                for (int r = 0; r < 3; r++)
+                {
+                    Assert.Equal((after[r] - before[r]) / (2 * h), vel[r], 3);
+                    Assert.Equal((vAfter[r] - vBefore[r]) / (2 * h), acc[r], 1);
+                }
+            }
+        }
+
+        [Fact]
+        public void CTrajectoryPlansAgainAfterAPointIsInsertedOrDeleted()
+        {
+            double[] a = { 0, 0, 0 }, b = { 10, 0, 0 }, c = { 10, 10, 0 }, d = { 10, 10, 10 }, e = { 0, 10, 10 };
+            CTrajectory path = Path(a, c, d, e);
+            path.posBlendingAt(0, 10, 50, 500);
+            path.insertPoint(1, b);
+            Assert.Equal(Path(a, b, c, d, e).posBlendingAt(2, 10, 50, 500), path.posBlendingAt(2, 10, 50, 500));
+            path.deletePoint(2);
+            Assert.Equal(Path(a, b, d, e).posBlendingAt(2, 10, 50, 500), path.posBlendingAt(2, 10, 50, 500));
+        }
+
+        static CTrajectory Path(params double[][] points)
+        {
+            CTrajectory path = new CTrajectory();
+            foreach (double[] point in points) path.addPoint(point);
+            return path;
         }
 
         [Theory]
@@ -126,6 +177,7 @@ namespace Tests
             OneJog jog = new OneJog(45, 45);
             Assert.Equal(45, jog.CalPosAt(0, 0, 60, 300, 3000), 9);
             Assert.Equal(45, jog.CalPosAt(1, 0, 60, 300, 3000), 9);
+            Assert.Equal(45, jog.CalPosAt(1), 9);
             Translation tr = new Translation(new double[] { 1, 2, 3 }, new double[] { 1, 2, 3 });
             Assert.Equal(new double[] { 1, 2, 3 }, tr.CalPosAt(1, 0, 1, 2, 10));
         }

@@ -112,7 +112,7 @@ public class CTrajectory
         double[] result = new double[3];
         // Unlike the position method, this always replans with the given limits.
         allPlan(V, A, J);
-        double Ti = 37;/////a=a'=37
+        double Ti = CProfile[0].getTm()/2;
         double Tii = CProfile[0].getTm() - Ti;
         double Tj = Tii + CProfile[1].getTm() - Ti;
         double i = 0;
@@ -127,7 +127,7 @@ public class CTrajectory
     {
         double[] result = new double[3];
         allPlan(V, A, J);
-        double Ti = 37;/////a=a'=37
+        double Ti = CProfile[0].getTm()/2;
         double Tii = CProfile[0].getTm() - Ti;
         double Tj = Tii + CProfile[1].getTm() - Ti;
         double i = 0;
@@ -153,12 +153,15 @@ public class CTrajectory
 
     public void insertPoint(int index, double[] newPoint)
     {
-        // Unlike addPoint, this leaves the leg list and the planned flag unchanged.
+        // Like addPoint, this clears the planned flag, so the legs are planned again from the
+        // points.
         Points.Insert(index, newPoint);
+        areAllPlanned = false;
     }
     public void deletePoint(int index)
     {
         Points.RemoveAt(index);
+        areAllPlanned = false;
     }
     public double[] getPoint(int index)
     {

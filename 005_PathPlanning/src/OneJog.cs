@@ -25,7 +25,7 @@ namespace PathPlanning
             _angStart = p0;
             _angEnd = p1;
             // The distance must be set before any Cal* call plans the profile; setAngStart and
-            // setAngEnd do not update it.
+            // setAngEnd update it too.
             setS();
         }
 
@@ -47,11 +47,13 @@ namespace PathPlanning
         public void setAngStart(double input)
         {
             _angStart = input;
+            setS();
         }
 
         public void setAngEnd(double input)
         {
             _angEnd = input;
+            setS();
         }
 
         public double CalPosAt(double t, double T, double V, double A, double J)
@@ -74,7 +76,10 @@ namespace PathPlanning
             {
                 return 0;
             }
-            // This form has no zero-distance guard; a zero distance makes the result 0/0.
+            if (getDist() == 0)
+            {
+                return _angEnd;
+            }
             return _angStart + CalX(t) / getDist() * (_angEnd - _angStart);
         }
 

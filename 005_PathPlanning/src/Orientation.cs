@@ -254,9 +254,9 @@ namespace PathPlanning
 
             // From the trace of a rotation matrix, cos(theta) = (trace-1)/2, giving theta in the
             // range 0 to pi.
-            _Theda = Math.Acos((_R[0, 0] + _R[1, 1] + _R[2, 2] - 1) / 2);
+            _Theda = Math.Acos(Math.Max(-1.0, Math.Min(1.0, (_R[0, 0] + _R[1, 1] + _R[2, 2] - 1) / 2)));
 
-            // At theta 0 or pi the axis cannot be taken from the skew part, and _Kaxis keeps its
+            // At theta 0 the axis cannot be taken from the skew part, and _Kaxis keeps its
             // previous values.
             if (Math.Sin(_Theda) != 0)
             {
@@ -264,6 +264,19 @@ namespace PathPlanning
                 _Kaxis[0] = coff * (_R[2, 1] - _R[1, 2]);
                 _Kaxis[1] = coff * (_R[0, 2] - _R[2, 0]);
                 _Kaxis[2] = coff * (_R[1, 0] - _R[0, 1]);
+            }
+            // Towards pi the skew part vanishes, so past pi/2 the axis is taken from the symmetric
+            // part, (R + R')/2 = cos(theta) I + (1 - cos(theta)) k k', at its largest diagonal
+            // entry m, with the sign the skew part gives.
+            if (_Theda > Math.PI / 2)
+            {
+                double c = Math.Cos(_Theda);
+                int m = 0;
+                for (int i = 1; i < 3; i++)
+                    if (_R[i, i] > _R[m, m]) m = i;
+                double km = Math.Sqrt((_R[m, m] - c) / (1 - c)) * (_Kaxis[m] < 0 ? -1 : 1);
+                for (int i = 0; i < 3; i++)
+                    _Kaxis[i] = (i == m) ? km : (_R[m, i] + _R[i, m]) / (2 * (1 - c) * km);
             }
 
             // Converted to degrees, so the S-curve profile runs in degrees.

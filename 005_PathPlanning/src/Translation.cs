@@ -28,7 +28,7 @@ namespace PathPlanning
                 StartPoint[i] = newSPoint[i];
                 EndPoint[i] = newEPoint[i];
             }
-            // The length must be set here; setStartPoint and setEndPoint do not update it.
+            // The length is set here, and again by setStartPoint and setEndPoint.
             SetS();
         }
 
@@ -56,6 +56,7 @@ namespace PathPlanning
             {
                 StartPoint[i] = newSpoint[i];
             }
+            SetS();
         }
 
         public void setEndPoint(double[] newEpoint)
@@ -64,6 +65,7 @@ namespace PathPlanning
             {
                 EndPoint[i] = newEpoint[i];
             }
+            SetS();
         }
 
         /// <summary>
