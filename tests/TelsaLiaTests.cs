@@ -125,6 +125,8 @@ namespace Tests
             Assert.Equal("hello world=", TelsaLiaFixture.Read(fx.Device));
             Command("ComWriteHex=1 48690D0A");
             Assert.Equal("Hi\r\n", TelsaLiaFixture.Read(fx.Device));
+            Command("ComWriteHex=1 48690");
+            Assert.Equal("Hi", TelsaLiaFixture.Read(fx.Device));
         }
 
         [Fact]
@@ -134,6 +136,8 @@ namespace Tests
             Assert.Equal("y", Command("ComCheckBuffer=1 eq 7"));
             Assert.Equal("n", Command("ComCheckBuffer=1 gt 7"));
             Assert.Equal("value", Command("ComReadAfter=1 #>"));
+            FromDevice("ok #>next");
+            Assert.Equal("next", Command("ComReadAfter=1 #>"));
             FromDevice("0123456789");
             Assert.Equal("345", Command("ComReadPos=1 10 3 3"));
             FromDevice("plain");

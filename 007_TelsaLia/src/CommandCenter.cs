@@ -77,7 +77,7 @@ namespace TelsaLia
         {
             CommandData cmd = new CommandData(sender, line);
 
-            this.Commands.Enqueue(cmd);
+            lock (this.Commands) this.Commands.Enqueue(cmd);
 
 
             if (sender == null)
@@ -105,7 +105,8 @@ namespace TelsaLia
                 //do a command.
                 try
                 {
-                    CommandData cmd = this.Commands.Dequeue();
+                    CommandData cmd;
+                    lock (this.Commands) cmd = this.Commands.Dequeue();
                     
                     ProcessCommand(cmd.sender, cmd.command);
                 }
@@ -715,9 +716,10 @@ namespace TelsaLia
 
                 string txt = System.Text.Encoding.UTF8.GetString(data);
 
-                if (txt.StartsWith(eof))
+                int at = txt.IndexOf(eof, StringComparison.Ordinal);
+                if (at >= 0)
                 {
-                    txt = txt.Substring(eof.Length);
+                    txt = txt.Substring(at + eof.Length);
                 }
                 else
                 {
@@ -841,8 +843,7 @@ namespace TelsaLia
             if (offset >= sz) return;
             if (offset + child_size > sz) return;
 
-            string ret = System.Text.Encoding.UTF8.GetString(buf);
-            ret = ret.Substring((int)offset, (int)child_size);
+            string ret = System.Text.Encoding.UTF8.GetString(buf, (int)offset, (int)child_size);
 
 
             if (socket == null)
@@ -1059,9 +1060,9 @@ namespace TelsaLia
                     error_occur = true;
                 }
 
-                ret.Add(v);
-
                 if (error_occur) break;
+
+                ret.Add(v);
             }
 
             return ret.ToArray();

@@ -86,10 +86,11 @@ namespace TelsaLia
             {
                 // Polls KeyAvailable instead of blocking in ReadKey so the loop can see is_running
                 // turn false after a console close or Ctrl+C.
-                while (!Console.KeyAvailable)
+                while (is_running && !Console.KeyAvailable)
                 {
                     System.Threading.Thread.Sleep(50);
                 }
+                if (!is_running) break;
                 var key = Console.ReadKey();
                 if (key.Key == ConsoleKey.Enter)
                 {
@@ -97,9 +98,13 @@ namespace TelsaLia
                     ProcessLineCommand(line);
                     line = string.Empty;
                 }
+                else if (key.Key == ConsoleKey.Backspace)
+                {
+                    if (line.Length > 0) line = line.Substring(0, line.Length - 1);
+                }
                 else
                 {
-                    // Keys are appended raw, so Backspace and other control characters land in the
+                    // Other keys are appended raw, so other control characters land in the
                     // command text.
                     line += key.KeyChar;
                 }
