@@ -54,6 +54,14 @@ namespace Tests
         }
 
         [Fact]
+        public void AdapterDescriptionsMapToCounterInstanceNames()
+        {
+            MethodInfo convert = Assembly.LoadFrom(ProgramRun.RepoFile(Exe)).GetType("TmResMonitor.NetAdapterCounter").GetMethod("NetAdapterNameToInstanceName");
+            Assert.Equal("Intel[R] Wi-Fi 6 AX201 160MHz _2 802.11a_b_g_n_ac_ax",
+                convert.Invoke(null, new object[] { "Intel(R) Wi-Fi 6 AX201 160MHz #2 802.11a/b/g/n/ac/ax" }));
+        }
+
+        [Fact]
         public void LoggerRotatesPastItsSizeAndHeadsEachFile()
         {
             Type type = Assembly.LoadFrom(ProgramRun.RepoFile(Exe)).GetType("TmResMonitor.ThreadLogger");

@@ -30,7 +30,7 @@ namespace TmResMonitor
             {
                 var scope = "root\\StandardCimv2";
                 string queryString = "Select * From MSFT_NetAdapterHardwareInfoSettingData";
-                var s = new ManagementObjectSearcher(scope, queryString);
+                using var s = new ManagementObjectSearcher(scope, queryString);
 
                 // A hardware-info row wins over an MSFT_NetAdapter row. Adapters with no
                 // hardware-info row, such as some virtual ones, only match in the second query.
@@ -60,7 +60,7 @@ namespace TmResMonitor
                 }
 
                 queryString = "Select * From MSFT_NetAdapter";
-                var searcher = new ManagementObjectSearcher(scope, queryString);
+                using var searcher = new ManagementObjectSearcher(scope, queryString);
 
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
@@ -97,7 +97,7 @@ namespace TmResMonitor
                 var ret = "";
                 var scope = "root\\StandardCimv2";
                 string queryString = "Select * From MSFT_NetAdapterHardwareInfoSettingData";
-                var s = new ManagementObjectSearcher(scope, queryString);
+                using var s = new ManagementObjectSearcher(scope, queryString);
 
                 foreach (ManagementObject ho in s.Get())
                 {

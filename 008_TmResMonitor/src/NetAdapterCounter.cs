@@ -102,10 +102,10 @@ namespace TmResMonitor
                 // division by zero.
                 if (bandwidth <= 0)
                 {
-                    var bandwidth_count = new PerformanceCounter("Network Interface", "Current Bandwidth", name);
-                    bandwidth = bandwidth_count.NextValue();
-                    bandwidth_count.Dispose();
-                    bandwidth_count = null;
+                    using (var bandwidth_count = new PerformanceCounter("Network Interface", "Current Bandwidth", name))
+                    {
+                        bandwidth = bandwidth_count.NextValue();
+                    }
                 }
                 if (bandwidth <= 0)
                     return string.Empty;
@@ -122,8 +122,9 @@ namespace TmResMonitor
         }
 
         /// <summary>
-        /// Performance counter instance names cannot hold '#', '(' or ')', so they appear as '_',
-        /// '[' and ']'. This mapping must match the names Windows uses, or lookups fail.
+        /// Performance counter instance names cannot hold '#', '/', '\', '(' or ')', so they appear
+        /// as '_', '_', '_', '[' and ']'. This mapping must match the names Windows uses, or lookups
+        /// fail.
         /// </summary>
         public static string NetAdapterNameToInstanceName(string adapter)
         {
@@ -131,6 +132,8 @@ namespace TmResMonitor
                 return string.Empty;
 
             adapter = adapter.Replace("#", "_");
+            adapter = adapter.Replace("/", "_");
+            adapter = adapter.Replace("\\", "_");
             adapter = adapter.Replace("(", "[");
             adapter = adapter.Replace(")", "]");
             return adapter;

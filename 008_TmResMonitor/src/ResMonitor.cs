@@ -555,6 +555,7 @@ namespace TmResMonitor
                                 _res_thread.Abort();
                             }
                         }
+                        foreach (var counter in cpuCounter.Values.Concat(ramCounter.Values)) counter.Dispose();
                     }
                     catch { }
                 }
@@ -695,7 +696,7 @@ namespace TmResMonitor
                 }
 
                 // Clearing the field is the signal Dispose spins on for up to 1200 ms; GetSleep
-                // also reads it and stops a half-built row once it is null.
+                // stops a half-built row once the exit flag is set.
                 _res_thread = null;
             }
             catch { }
@@ -846,7 +847,7 @@ namespace TmResMonitor
         private bool GetSleep()
         {
             System.Threading.Thread.Sleep(30);
-            if (_res_thread == null) return true;
+            if (_res_exit_event) return true;
             return false;
         }
 
@@ -855,8 +856,8 @@ namespace TmResMonitor
             try
             {
                 Process[] process_infos = Process.GetProcesses();
-                // Each 30 ms pause spreads the counter reads; a true result means the thread has
-                // been marked finished and the row is dropped.
+                // Each 30 ms pause spreads the counter reads; a true result means the monitor is
+                // stopping and the row is dropped.
                 if (GetSleep()) return;
 
                 string v1;

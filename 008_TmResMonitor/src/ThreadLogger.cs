@@ -144,8 +144,11 @@ namespace TmResMonitor
                 lock (_LOG_Lock)
                 {
                     // Cleared under the lock so a concurrent Start either sees the old thread and
-                    // returns, or creates a new one after this point.
+                    // returns, or creates a new one after this point; text that came in after the
+                    // last flush starts a new one here.
                     AloneThread = null;
+                    if (!disposed && LogMessage.Length > 0)
+                        Start();
                 }
             }
             catch
@@ -515,11 +518,11 @@ namespace TmResMonitor
         {
             try
             {
-                // 若保有緩存是要先寫
-                LogWrite();
-
                 lock (_LOG_Lock)
                 {
+                    // 若保有緩存是要先寫
+                    LogWrite();
+
                     if (LogMessage != null)
                     {
                         LogMessage.Clear();
