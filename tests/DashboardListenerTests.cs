@@ -113,6 +113,8 @@ namespace Tests
                     forwarded.GetStream().ReadTimeout = 5000;
                     int n = forwarded.GetStream().Read(buffer, 0, buffer.Length);
                     Assert.Equal(Text("RUNDashborad,flow1"), new ArraySegment<byte>(buffer, 0, n));
+                    // The listener closes the forwarding connection once the frame is sent.
+                    Assert.Equal(0, forwarded.GetStream().Read(buffer, 0, buffer.Length));
                 }
             }
             finally

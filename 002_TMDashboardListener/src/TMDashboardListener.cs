@@ -325,7 +325,7 @@ namespace TMDashboardListener
                     {
                         RMSDBErrorCount++;
                         Program._LOG.Write_ExceptionError(1, "MasterProcessRequest", RMSError.Program_Ex, LogSourceName.RMS, "", 0, ex.Message);
-                        return;
+                        break;
                     }
                 }
             }
@@ -346,7 +346,7 @@ namespace TMDashboardListener
 
         private void ResolveData2String(string ipport, string[] cmd)
         {
-            Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener ResolveData2String start: " + ipport + ", " + cmd[0] + ", " + cmd[1]);
+            Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener ResolveData2String start: " + ipport + ", " + string.Join(", ", cmd));
             uint logid = 0; ;
             string ip = ipport.Split(new char[] { ':' })[0].Trim();
             try
@@ -360,31 +360,34 @@ namespace TMDashboardListener
                 switch (cmd[0])
                 {
                     case "WriteAutoRUN":
-                        bool found = true;
-                        XmlNodeList runList = configFile.SelectNodes("configuration/ActionConfig/AutoRunLists/List");
-                        if (runList != null)
-                        {  
-                            foreach(XmlNode xml in runList)
-                            {
-                                if(xml.InnerText != null && xml.InnerText.Trim() != "")
-                                {  
-                                    if (cmd[1] == xml.InnerText.Trim())
-                                    {
-                                        found = false;
-                                    }
-                                } 
+                        lock (configFile)
+                        {
+                            bool found = true;
+                            XmlNodeList runList = configFile.SelectNodes("configuration/ActionConfig/AutoRunLists/List");
+                            if (runList != null)
+                            {  
+                                foreach(XmlNode xml in runList)
+                                {
+                                    if(xml.InnerText != null && xml.InnerText.Trim() != "")
+                                    {  
+                                        if (cmd[1] == xml.InnerText.Trim())
+                                        {
+                                            found = false;
+                                        }
+                                    } 
+                                }
                             }
-                        }
 
-                        if (found)
-                        { 
-                            XmlNode el_ActionConfig = configFile.SelectSingleNode("configuration/ActionConfig/AutoRunLists");
+                            if (found)
+                            { 
+                                XmlNode el_ActionConfig = configFile.SelectSingleNode("configuration/ActionConfig/AutoRunLists");
                             
-                            XmlElement el_Action = configFile.CreateElement("List");
-                            el_Action.InnerText = cmd[1];
+                                XmlElement el_Action = configFile.CreateElement("List");
+                                el_Action.InnerText = cmd[1];
 
-                            el_ActionConfig.InsertAfter(el_Action, el_ActionConfig.FirstChild);
-                            configFile.Save(Application.StartupPath + "\\Tools\\TMDashborad\\DashboradConfig.xml");
+                                el_ActionConfig.InsertAfter(el_Action, el_ActionConfig.FirstChild);
+                                configFile.Save(Application.StartupPath + "\\Tools\\TMDashborad\\DashboradConfig.xml");
+                            }
                         }
 
                         break;
@@ -417,6 +420,7 @@ namespace TMDashboardListener
                         send_bytes.CopyTo(_sendData, 5);
 
                         socket.Send(_sendData, 0, _sendData.Length, SocketFlags.None);
+                        socket.Close();
                         break;
                       
                     default:
