@@ -207,8 +207,8 @@ namespace TelleVan
         {
             ManagementScope scope = new ManagementScope(@"\\.\ROOT\cimv2");
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_PnPEntity");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-            ManagementObjectCollection monitors = searcher.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+            using ManagementObjectCollection monitors = searcher.Get();
 
             foreach (var monitor in monitors)
             {
@@ -2219,6 +2219,7 @@ namespace TelleVan
             errMsg = string.Empty;
             if (!GetActiveBoard(ref activeBoard, ref activeBordCnt, ref errMsg))
             {
+                DriverClose(ref errMsg);
                 return false;
             }
 
@@ -2229,6 +2230,7 @@ namespace TelleVan
             errMsg = string.Empty;
             if (!GetActiveChannel(activeBordCnt, ref activeChName, ref activeChannelCnt, ref errMsg))
             {
+                DriverClose(ref errMsg);
                 return false;
             }
             

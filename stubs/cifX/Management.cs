@@ -38,11 +38,14 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : List<ManagementObject>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly ObjectQuery query;
 
@@ -60,6 +63,10 @@ namespace System.Management
                 found.Add(new ManagementObject(new Dictionary<string, object> { { "Name", "cifX Communication Interface" } }));
             }
             return found;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
