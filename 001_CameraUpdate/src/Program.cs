@@ -291,10 +291,10 @@ namespace CameraUpdate
 
 							if (ret == eSoc.Pass)
 							{
-								// This loop has no time limit. After a passed update it waits,
-								// polling once a second, until the camera drops off the link, and
-								// only then does the reboot wait begin.
-								while (true)
+								// After a passed update it waits, polling once a second and at
+								// most the five-minute budget, until the camera drops off the
+								// link, and only then does the reboot wait begin.
+								while (sw.ElapsedMilliseconds < mTimeout)
 								{
 									if (tp.IsDisconnect())
 									{
