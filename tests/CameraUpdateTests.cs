@@ -6,7 +6,7 @@ namespace Tests
 {
     public class CameraUpdateTests
     {
-        const string Exe = "001_CameraUpdate/bin/Debug/CameraUpdate.exe";
+        const string Exe = "CameraUpdate/bin/Debug/CameraUpdate.exe";
         const string Gs054Latest = "header-ZGC054B-ZGC054B-1.0.11.0-0x437c8169.pck";
 
         /// <summary>
