@@ -10,7 +10,7 @@ namespace CameraUpdate
 {
     class Program
     {
-        public static class Globle
+        public static class Global
         {
             public static FileVersionInfo devicedllVersionInfo;
 
@@ -18,7 +18,7 @@ namespace CameraUpdate
             public static extern void LOGX2(int x, string str);
 
             public static object lockObj = new object();
-            public static object lockObj3 = new object();
+            public static object lockResult = new object();
             public static CsFactoryB Factory = new CsFactoryB();
             public static List<uint> MyConnect_uint = new List<uint>();
             public static bool fg_Discovery = true;
@@ -30,36 +30,36 @@ namespace CameraUpdate
             string driver = "ndislwf.sys";
             string INF = "netlwf.inf";
             string cat = "netlwf.cat";
-            string FilterDriverUpate = @"d:\TRI_Camera_Driver";
-            string FilterDriverUpate_src = System.IO.Path.Combine(FilterDriverUpate, driver);
-            string FilterDriverUpate_inf = System.IO.Path.Combine(FilterDriverUpate, INF);
-            string FilterDriverUpate_cat = System.IO.Path.Combine(FilterDriverUpate, cat);
+            string FilterDriverUpdate = @"d:\TRI_Camera_Driver";
+            string FilterDriverUpdate_src = Path.Combine(FilterDriverUpdate, driver);
+            string FilterDriverUpdate_inf = Path.Combine(FilterDriverUpdate, INF);
+            string FilterDriverUpdate_cat = Path.Combine(FilterDriverUpdate, cat);
 
             string cur = Directory.GetCurrentDirectory();
-            OperatingSystem osInfo = System.Environment.OSVersion;
+            OperatingSystem osInfo = Environment.OSVersion;
             string _driver = @"Driver\" + Soc + @"\win10\x64\" + driver;
             string _INF = @"Driver\" + Soc + @"\win10\x64\" + INF;
             string _cat = @"Driver\" + Soc + @"\win10\x64\" + cat;
             string legacyPath = @"d:\\Evdania Robot\\TM flow\\Vision\\device64.dll";
-            string File0 = Path.Combine(cur, _driver);
-            string File1 = Path.Combine(cur, _INF);
-            string File2 = Path.Combine(cur, _cat);
+            string File_driver = Path.Combine(cur, _driver);
+            string File_INF = Path.Combine(cur, _INF);
+            string File_cat = Path.Combine(cur, _cat);
 
             // Version 6.2 is the one Windows release whose filter driver gets refreshed, and only
             // when the target already holds ndislwf.sys and the packaged copy exists. The inf and
             // cat copies assume their sources exist too.
-            if (osInfo.Version.Major == 6 && osInfo.Version.Minor == 2 && File.Exists(FilterDriverUpate_src) && File.Exists(File0))
+            if (osInfo.Version.Major == 6 && osInfo.Version.Minor == 2 && File.Exists(FilterDriverUpdate_src) && File.Exists(File_driver))
             {
-                File.Copy(File0, FilterDriverUpate_src, true);
-                File.Copy(File1, FilterDriverUpate_inf, true);
-                File.Copy(File2, FilterDriverUpate_cat, true);
+                File.Copy(File_driver, FilterDriverUpdate_src, true);
+                File.Copy(File_INF, FilterDriverUpdate_inf, true);
+                File.Copy(File_cat, FilterDriverUpdate_cat, true);
             }
 
             // Without the vision library there is no version to match firmware against, so no
             // camera is touched and OK is reported straight away.
             if (File.Exists(legacyPath))
             {
-                Globle.devicedllVersionInfo = FileVersionInfo.GetVersionInfo(legacyPath);
+                Global.devicedllVersionInfo = FileVersionInfo.GetVersionInfo(legacyPath);
 
                 Thread t_Discovery = new Thread(DiscoveryTask);
                 t_Discovery.IsBackground = true;
@@ -68,7 +68,7 @@ namespace CameraUpdate
                 // Main waits three seconds and then joins for as long as the discovery thread
                 // lives, which includes every camera update it started, so Terminate runs only
                 // after all updates end.
-                System.Threading.Thread.Sleep(3000);
+                Thread.Sleep(3000);
 
                 if (t_Discovery.IsAlive)
                 {
@@ -78,12 +78,12 @@ namespace CameraUpdate
 
                 // This path never writes RESULT.TXT itself; only DiscoveryTask or GetDeviceTask
                 // do.
-                Globle.Factory.Terminate();
+                Global.Factory.Terminate();
             }
             else
             {
                 LOGV("No TRI Camera dll in vision path!");
-                Globle.Factory.Terminate();
+                Global.Factory.Terminate();
 
                 RESULT_OUTPUT("OK"); //設定輸出給外部check的文字
             }
@@ -91,12 +91,12 @@ namespace CameraUpdate
 
         static void LOGX(string v)
         {
-            Globle.LOGX2(System.Threading.Thread.CurrentThread.ManagedThreadId, v);
+            Global.LOGX2(Thread.CurrentThread.ManagedThreadId, v);
         }
 
         static void LOGV(string v)
         {
-            Globle.LOGX2(System.Threading.Thread.CurrentThread.ManagedThreadId, v);
+            Global.LOGX2(Thread.CurrentThread.ManagedThreadId, v);
             Console.WriteLine(v);
         }
 
@@ -110,7 +110,7 @@ namespace CameraUpdate
             t_PlugIn.Clear();
 
             {
-                Globle.Factory.Enumerate(ref Count, ports);
+                Global.Factory.Enumerate(ref Count, ports);
 
                 if (Count > 0)
                 {
@@ -121,20 +121,19 @@ namespace CameraUpdate
                         // entry without a space makes index 1 throw, and one whose second field is
                         // not a number is skipped.
                         List<string> loServiceName = new List<string>(item.Split(' ')); //USB_{a8f8db5e-5e91-4b1f-9347-a88549a36b2f} 2000059
-                        bool bolParse = uint.TryParse(loServiceName[1], out _SN); //2000059
-                        if (bolParse == true)
+                        if (uint.TryParse(loServiceName[1], out _SN)) //2000059
                         {
                             // MyConnect_uint stops a second thread for a serial listed twice, so
                             // one camera gets only one update.
-                            if (Globle.MyConnect_uint.Exists(x => x == _SN) == false)
+                            if (Global.MyConnect_uint.Exists(x => x == _SN) == false)
                             {
-                                Globle.MyConnect_uint.Add(_SN);
+                                Global.MyConnect_uint.Add(_SN);
                                 Thread t = new Thread(GetDeviceTask);
                                 t.IsBackground = true;
                                 t.Start(_SN);
                                 // t_PlugIn is local to this thread, so the lock guards nothing
                                 // shared with the camera threads.
-                                lock (Globle.lockObj)
+                                lock (Global.lockObj)
                                 {
                                     t_PlugIn.Add(t);
                                 }
@@ -166,10 +165,10 @@ namespace CameraUpdate
 
         static void RESULT_OUTPUT(string v)
         {
-            lock (Globle.lockObj3)
+            lock (Global.lockResult)
             {
                 // FileMode.Create truncates, so each call replaces the result rather than adding
-                // to it; lockObj3 keeps camera threads from opening the file at the same time.
+                // to it; lockResult keeps camera threads from opening the file at the same time.
                 FileStream fp = new FileStream(@".\\RESULT.TXT", FileMode.Create);
                 StreamWriter sw = new StreamWriter(fp);
                 sw.Write(v.ToUpper()); //輸出給外部check的文字
@@ -181,12 +180,12 @@ namespace CameraUpdate
 
         /////////////////////////////////////////////////////////////////
 
-        internal class CsDevice2 : CsDeviceB
+        internal class CsDevice : CsDeviceB
         {
             public uint _SN;
             public string strSN;
 
-            public CsDevice2() : base()
+            public CsDevice() : base()
             {
                 _SN = 0;
                 strSN = "";
@@ -196,11 +195,11 @@ namespace CameraUpdate
         static unsafe void GetDeviceTask(object state)
         {
             Dictionary<uint, string> BinV = new Dictionary<uint, string>();
-            CsDevice2 tp = new CsDevice2();
+            CsDevice tp = new CsDevice();
             // state is the boxed uint serial given by DiscoveryTask, so the unboxing cast must
             // stay uint.
             uint _SN = (uint)state;
-            bool fg_f0 = false;
+            bool fg_Model = false;
 
             API result = tp.DeviceLogin(_SN);
             // strSN is read after DeviceLogin whether or not the login succeeded.
@@ -233,7 +232,7 @@ namespace CameraUpdate
                         BinV.Add(0x48, "header-ZGC054B-ZGC054B-1.0.8.0-0x438b446b.pck");
                         BinV.Add(0x49, "header-ZGC054B-ZGC054B-1.0.9.0-0x438c5e33.pck");
                         BinV.Add(0x4D, "header-ZGC054B-ZGC054B-1.0.11.0-0x437c8169.pck");
-                        fg_f0 = true;
+                        fg_Model = true;
                     }
                     else if (tp.IsModel(eM.GS053))
                     {
@@ -246,7 +245,7 @@ namespace CameraUpdate
                         BinV.Add(0x47, "header-ZGC053B-ZGC053B-1.0.18.0-0x4393c30b.pck");
                         BinV.Add(0x48, "header-ZGC053B-ZGC053B-1.0.19.0-0x439445f7.pck");
                         BinV.Add(0x49, "header-ZGC053B-ZGC053B-1.0.20.0-0x43964325.pck");
-                        fg_f0 = true;
+                        fg_Model = true;
                     }
                     else
                     {
@@ -255,14 +254,14 @@ namespace CameraUpdate
 
                     /////////////////////////////////////////////////////////////////
 
-                    if (fg_f0)
+                    if (fg_Model)
                     {
-                        LOGV("File: " + Globle.devicedllVersionInfo.FileDescription + ", Version number: " + Globle.devicedllVersionInfo.FileVersion);
+                        LOGV("File: " + Global.devicedllVersionInfo.FileDescription + ", Version number: " + Global.devicedllVersionInfo.FileVersion);
 
                         // Only the build part of the vision library's product version takes part
                         // in choosing the firmware; major, minor and private parts are not
                         // compared.
-                        uint clientVer = (uint)Globle.devicedllVersionInfo.ProductBuildPart;
+                        uint clientVer = (uint)Global.devicedllVersionInfo.ProductBuildPart;
                         string SocFile = "";
 
                         foreach (uint Ver in BinV.Keys)
@@ -322,7 +321,7 @@ namespace CameraUpdate
 									// A checksum is read only once the same serial shows up again
 									// and a fresh login succeeds; otherwise tc stays
 									// API_ERROR_NOCONNECT and the log reports that.
-									if (Globle.Factory.EnumerateMatchCamera(_SN) == API.API_OK)
+									if (Global.Factory.EnumerateMatchCamera(_SN) == API.API_OK)
 									{
 										API tc = API.API_ERROR_NOCONNECT;
 
