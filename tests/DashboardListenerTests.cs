@@ -17,7 +17,7 @@ namespace Tests
 
         public DashboardListenerFixture()
         {
-            string bin = ProgramRun.RepoFile("002_TMDashboardListener/bin/Debug");
+            string bin = ProgramRun.RepoFile("TMDashboardListener/bin/Debug");
             foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
             {
                 string target = Path.Combine(Folder, file.Substring(bin.Length + 1));
