@@ -32,8 +32,8 @@ namespace TMDashboardListener
 
         private DataSource masterDB_DataSource = null;
 
-        List<string> ActonFormLists = new List<string>();
-        List<CommonLib.Editor.ActionForm> ActonFormLists_ActionForm = new List<CommonLib.Editor.ActionForm>();
+        List<string> ActionFormLists = new List<string>();
+        List<CommonLib.Editor.ActionForm> ActionFormLists_ActionForm = new List<CommonLib.Editor.ActionForm>();
 
         private Socket socket = null;
         private XmlDocument configFile = new XmlDocument();
@@ -53,7 +53,7 @@ namespace TMDashboardListener
             else
             {
                 RMSDBErrorCount++;
-                Program._LOG.Write_ConfigError(1, "OnStart", CommonLib.LogSourceName.RMS, "", RMSError.ConfigFileError_DBFail, 0, "TMDashboardListener init fail");
+                Program._LOG.Write_ConfigError(1, "OnStart", LogSourceName.RMS, "", RMSError.ConfigFileError_DBFail, 0, "TMDashboardListener init fail");
             }
 
             Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "===TMDashboardListener init :OK===");
@@ -75,7 +75,7 @@ namespace TMDashboardListener
             else
             {
                 RMSDBErrorCount++;
-                Program._LOG.Write_ConfigError(1, "OnStart", CommonLib.LogSourceName.RMS, "", RMSError.ConfigFileError_DBFail, 0, "TMDashboardListener init fail");
+                Program._LOG.Write_ConfigError(1, "OnStart", LogSourceName.RMS, "", RMSError.ConfigFileError_DBFail, 0, "TMDashboardListener init fail");
             }
 
             Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "===TMDashboardListener init :OK===");
@@ -103,7 +103,6 @@ namespace TMDashboardListener
                         string _ip = "";
                         foreach (XmlNode config in containerConfigList.ChildNodes)
                         {
-                            string configItemName = config.Value != null ? config.Value : config.Attributes != null && config.Attributes.Count > 0 ? config.Attributes[0].Value : config.Name;
                             if (config.Attributes != null)
                             {
                                 foreach (XmlAttribute xa in config.Attributes)
@@ -112,7 +111,7 @@ namespace TMDashboardListener
                                     {
                                         case "ip":
                                             bool foundIP = false;
-                                            _ip = config.Attributes[xa.Name.ToString()].Value.Trim();
+                                            _ip = config.Attributes[xa.Name].Value.Trim();
                                             if (_ip == IPAddress.Loopback.ToString())
                                             {
                                                 foundIP = true; //找到IP
@@ -121,10 +120,9 @@ namespace TMDashboardListener
                                             {
                                                 string hostName = Dns.GetHostName();
                                                 IPHostEntry ipHostEntry = Dns.GetHostEntry(hostName);
-                                                IPAddress loopbackAddress = IPAddress.Loopback;
                                                 foreach (IPAddress ipAddress in ipHostEntry.AddressList)
                                                 {
-                                                    if (ipAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                                                    if (ipAddress.AddressFamily == AddressFamily.InterNetwork)
                                                     {
                                                         if (_ip == ipAddress.ToString().Trim())
                                                         {
@@ -148,7 +146,7 @@ namespace TMDashboardListener
 
                                             break;
                                         case "port":
-                                            Program.ManagementPort = Int32.Parse(config.Attributes[xa.Name.ToString()].Value);
+                                            Program.ManagementPort = Int32.Parse(config.Attributes[xa.Name].Value);
                                             break;
                                         default://default allow
                                             break;
@@ -257,7 +255,7 @@ namespace TMDashboardListener
                         lock (lockObj)
                         {
                             recvCnt = 0;
-                            totalBytes.AddRange(rData.ToList());
+                            totalBytes.AddRange(rData);
                             if (totalBytes.Count < 5) continue;
 
                             byte[] contextLength = new byte[] { totalBytes[0], totalBytes[1], totalBytes[2], totalBytes[3] };
@@ -272,7 +270,7 @@ namespace TMDashboardListener
 
                                 switch (_cmdType)
                                 {
-                                    case (byte)1:
+                                    case 1:
                                         #region 0x01 Container Server Command
                                         {
                                             var theString = Encoding.UTF8.GetString(_data.ToArray(), 0, _data.Count);
@@ -285,20 +283,20 @@ namespace TMDashboardListener
                                         }
                                         #endregion
                                         break;
-                                    case (byte)0xfc://252
+                                    case 0xfc://252
                                         #region 0xfc
                                         Task cmd_rmsreport252 = new Task(() =>
                                         {
-                                            Master_ResolveData2252(ipport, _data.ToArray());
+                                            Master_ResolveData2File(ipport, _data.ToArray());
                                         });
                                         cmd_rmsreport252.Start();
                                         #endregion
                                         break;
-                                    case (byte)0xfd://253
+                                    case 0xfd://253
                                         break;
-                                    case (byte)0xfe://254
+                                    case 0xfe://254
                                         #region 0xfe
-                                        RMSProtocol obj = JsonConvert.DeserializeObject<RMSProtocol>(System.Text.Encoding.UTF8.GetString(_data.ToArray(), 0, _data.Count));
+                                        RMSProtocol obj = JsonConvert.DeserializeObject<RMSProtocol>(Encoding.UTF8.GetString(_data.ToArray(), 0, _data.Count));
                                         Task cmd_rmsreport254 = new Task(() =>
                                         {
                                             Master_ResolveData2RMSProtocol(_sockinfo, ipport, obj);
@@ -347,7 +345,6 @@ namespace TMDashboardListener
         private void ResolveData2String(string ipport, string[] cmd)
         {
             Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener ResolveData2String start: " + ipport + ", " + string.Join(", ", cmd));
-            uint logid = 0; ;
             string ip = ipport.Split(new char[] { ':' })[0].Trim();
             try
             {
@@ -399,7 +396,7 @@ namespace TMDashboardListener
                         //Scan server:正常情況只有一種server（先假設port號固定為5438）需要連接
                         //所以以下變數以[client]為主，分為[本地]與[遠端]
                         IPEndPoint rmsipep = new IPEndPoint(IPAddress.Parse(Program.RMSIP), 5438);  //通知RMS，避免RMS停機
-                        if (rmsLoopConnectII(socket, rmsipep))  //通知RMS，避免RMS停機
+                        if (rmsLoopConnect(socket, rmsipep))  //通知RMS，避免RMS停機
                         {
                             socket.IOControl(IOControlCode.KeepAliveValues, ToolFun.KeepAlive(1, 5 * 1000, 1 * 1000), null);  //設定Keep-Alive
                         }
@@ -415,7 +412,7 @@ namespace TMDashboardListener
                         byte[] len = BitConverter.GetBytes(send_bytes.Length);
                         len.CopyTo(_sendData, 0);
 
-                        _sendData[4] = ((byte)0x01);
+                        _sendData[4] = 0x01;
 
                         send_bytes.CopyTo(_sendData, 5);
 
@@ -441,12 +438,12 @@ namespace TMDashboardListener
         /// <param name="rmsNet"></param>
         /// <param name="host"></param>
         /// <returns></returns>
-        private bool rmsLoopConnectII(Socket rmsNet, IPEndPoint host)
+        private bool rmsLoopConnect(Socket rmsNet, IPEndPoint host)
         {
             try
             {
                 IAsyncResult iar = rmsNet.BeginConnect(host, null, null);
-                bool success = iar.AsyncWaitHandle.WaitOne(2000, true);
+                iar.AsyncWaitHandle.WaitOne(2000, true);
                 if (iar.IsCompleted)
                 {
                     rmsNet.EndConnect(iar);
@@ -481,17 +478,17 @@ namespace TMDashboardListener
             }
         }
 
-        private void Master_ResolveData2252(string ip, byte[] data)
+        private void Master_ResolveData2File(string ip, byte[] data)
         {
-            Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener Master_ResolveData2252 start");
+            Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener Master_ResolveData2File start");
             byte[] contextLength = new byte[] { data[0], data[1], data[2], data[3] };
             Int32 nameLen = BitConverter.ToInt32(contextLength, 0);
-            var name = System.Text.Encoding.Unicode.GetString(data, 4, nameLen);  //Id + ":" + filename
-            var path = Path.GetFullPath(new Uri(Path.Combine(Program.SystemPrograme, name)).LocalPath);
-            if (!IsUnderFolder(Program.SystemPrograme, path))
+            var name = Encoding.Unicode.GetString(data, 4, nameLen);  //Id + ":" + filename
+            var path = Path.GetFullPath(new Uri(Path.Combine(Program.FileStoragePath, name)).LocalPath);
+            if (!IsUnderFolder(Program.FileStoragePath, path))
             {
                 RMSDBErrorCount++;
-                Program._LOG.Write_RunError(1, "", "Master_ResolveData2252", RMSError.Program_Case_Empty, LogSourceName.Container, ip, 0, "檔案路徑不在存放目錄內");
+                Program._LOG.Write_RunError(1, "", "Master_ResolveData2File", RMSError.Program_Case_Empty, LogSourceName.Container, ip, 0, "檔案路徑不在存放目錄內");
                 return;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(path));  
@@ -499,7 +496,7 @@ namespace TMDashboardListener
             bw.Write(data, 4 + nameLen, data.Length - 4 - nameLen);
             bw.Close();
             bw.Dispose();
-            Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener Master_ResolveData2252 done");
+            Program._LOG.Write_Record(0, "", LogTitle.Program, LogSourceName.RMS, "", "TMDashboardListener Master_ResolveData2File done");
         }
 
         private static bool IsUnderFolder(string baseFolder, string fullPath)
@@ -538,10 +535,10 @@ namespace TMDashboardListener
         public static int RMSDBErrorCount = 0;
         public static string RMSIP = "127.0.0.1"; 
         public static int ManagementPort = 5433;
-        public static LOG _LOG = new LOG("TMDashborad", System.Windows.Forms.Application.StartupPath + "\\Tools\\TMDashborad\\DashLOG", "Container_");
+        public static LOG _LOG = new LOG("TMDashborad", Application.StartupPath + "\\Tools\\TMDashborad\\DashLOG", "Container_");
 
         //檔案存放路徑
-        public static string SystemPrograme = Application.StartupPath + "\\Tools\\TMDashborad";
+        public static string FileStoragePath = Application.StartupPath + "\\Tools\\TMDashborad";
         #endregion
 
     }
