@@ -29,7 +29,7 @@ namespace Tests
             robot.OutputDataReceived += (s, e) => { lock (commands) commands.Add(e.Data); };
             robot.BeginOutputReadLine();
             Assert.True(SpinWait.SpinUntil(() => Received(l => l.StartsWith("listening")), 10000));
-            control = ProgramRun.Start("003_TMQuickControl/bin/Debug/TMQuickControl.exe", Folder, "de_DE.UTF-8");
+            control = ProgramRun.Start("TMQuickControl/bin/Debug/TMQuickControl.exe", Folder, "de_DE.UTF-8");
             control.OutputDataReceived += (s, e) => { };
             control.BeginOutputReadLine();
         }
