@@ -75,7 +75,7 @@ namespace TMQuickControl
 				int len = outBuffer.Length;
 
 				if (len > UInt16.MaxValue) {
-					len = (int)UInt16.MaxValue;
+					len = UInt16.MaxValue;
 				}
 				try{
 					ioStream.WriteByte((byte)(len / 256));
@@ -368,9 +368,9 @@ namespace TMQuickControl
                 {
                     bpy = Encoding.UTF8.GetBytes(py);  //轉碼
                     for (int i = 0; i < bpy.Length; i++)  //字串長度
-                        checksum = (UInt16)(checksum + (int)bpy[i]); //轉碼後個byte求和
+                        checksum = (UInt16)(checksum + bpy[i]); //轉碼後個byte求和
                 }
-                byte CPM_byte_0 = (byte)2; //SendID
+                byte CPM_byte_0 = 2; //SendID
                 byte[] bSendKMP = new byte[24 + bpy.Length];
                 bSendKMP[0] = CPM_byte_0;                //Type, 1 : Primary, 2 : Script/Listen
                 String str_cn = (Interlocked.Increment(ref str_Count) & 0xFFFF).ToString("X4");
@@ -539,9 +539,9 @@ namespace TMQuickControl
                         {
                             bpy = Encoding.UTF8.GetBytes("");  //轉碼
                             for (int i = 0; i < bpy.Length; i++)  //字串長度
-                                checksum = (UInt16)(checksum + (int)bpy[i]); //轉碼後個byte求和
+                                checksum = (UInt16)(checksum + bpy[i]); //轉碼後個byte求和
                         }
-                        byte CPM_byte_0 = (byte)2; //SendID
+                        byte CPM_byte_0 = 2; //SendID
                         byte[] bSendKMP = new byte[24 + bpy.Length];
                         bSendKMP[0] = CPM_byte_0;                //Type, 1 : Primary, 2 : Script/Listen
                         String str_cn = (Interlocked.Increment(ref str_Count) & 0xFFFF).ToString("X4");

@@ -31,7 +31,7 @@ namespace TMQuickControl
         static bool Jog_Continue = false;                      //WELDAZO Robot JOG
         public static int Move_Mode = 0;                       //0 = X,Y,Z;  1 = RX,RY,RZ
         public static bool ToolBase = false;                   //0 = Base  ;  1 = Tool
-        static System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
+        static Stopwatch sw = new Stopwatch();
 
         public static void JoyStickJob()
         {
@@ -43,7 +43,7 @@ namespace TMQuickControl
             while (MainClass.sControlMode == "JoyStick")
             {
                 //Judge if Joy is missing or not.
-                if (JoyParameter.joyGetPosEx(0, ref JoyParameter.jsx) != 0 || JoyParameter.JOYCAPS_wCaps != 0x33)
+                if (JoyParameter.joyGetPosEx(0, ref JoyParameter.jsx) != JoyParameter.JOYERR_NOERROR || JoyParameter.JOYCAPS_wCaps != 0x33)
                 {
                     Console.WriteLine("\nJoyStick missing\n");
                     if (Communicate.bUI_Alive == true)  //if UI existed, pass UI
@@ -102,7 +102,7 @@ namespace TMQuickControl
                 // binary[7] is button 1 (bit 0), binary[6] is button 2, binary[3] is button 5 and
                 // binary[1] is button 7. Buttons above 8 are masked off, so the indexes stay
                 // fixed.
-                binary = System.Convert.ToString(JoyParameter.jsx.dwButtons & 0xFF, 2).PadLeft(8, '0').ToArray();
+                binary = Convert.ToString(JoyParameter.jsx.dwButtons & 0xFF, 2).PadLeft(8, '0').ToArray();
                 int iCount = 0;
                 string[] Pos_Send = new string[7];
                 float[] Pos = new float[6];
@@ -559,7 +559,7 @@ namespace TMQuickControl
                     Moving_Status = false;
                     return;
                 }
-                binary = System.Convert.ToString(JoyParameter.jsx.dwButtons & 0xFF, 2).PadLeft(8, '0').ToArray();
+                binary = Convert.ToString(JoyParameter.jsx.dwButtons & 0xFF, 2).PadLeft(8, '0').ToArray();
 
                 // The release thresholds are the same 10000 and 60000 used to start, so there is
                 // no hysteresis between starting and stopping.

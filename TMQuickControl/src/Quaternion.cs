@@ -1200,9 +1200,9 @@ namespace TMQuickControl
 					// This overload writes to the console while the named overload writes its
 					// header to Debug output, so the matrix body and its header can go to
 					// different streams.
-					System.Console.Write(" " + R.getElement(i, j).ToString());
+					Console.Write(" " + R.getElement(i, j).ToString());
 				}
-				System.Console.Write("\n");
+				Console.Write("\n");
 			}
 		}
 		/// <summary>

@@ -487,9 +487,9 @@ namespace TMQuickControl
 			double[] Position = new double[6];
 			// Only the three rotation angles are copied in. The translation slots stay 0, so only
 			// the 3x3 rotation block of the H matrix is used below.
-			Position[3] = (double)fPosition[3];
-			Position[4] = (double)fPosition[4];
-			Position[5] = (double)fPosition[5];
+			Position[3] = fPosition[3];
+			Position[4] = fPosition[4];
+			Position[5] = fPosition[5];
 			// X Y Z Rx Ry Rz
 			
 			MatrixCS HMatrix = MatrixCS.ConvertTSFtoH(Position);
@@ -521,9 +521,9 @@ namespace TMQuickControl
 		{
 			//Rotation Matrix
 			double[] Direction = new double[6];
-			Direction[3] = (double)Rx;
-			Direction[4] = (double)Ry;
-			Direction[5] = (double)Rz;
+			Direction[3] = Rx;
+			Direction[4] = Ry;
+			Direction[5] = Rz;
 			MatrixCS PreMatrix = MatrixCS.ConvertTSFtoH(Direction);
 			MatrixCS PreTMatrix = new MatrixCS(3,3);
 			MatrixCS.extractSUBMatrix(0, 0, PreTMatrix, PreMatrix);
@@ -556,7 +556,7 @@ namespace TMQuickControl
 			switch(Axis)
 			{
 				case "X": 
-					D *= (double)step;
+					D *= step;
 					// "N1" rounds to one decimal place, so any step smaller than 0.05 goes out as
 					// 0.0. Format "N" also follows the current culture, including its group and
 					// decimal separators.
@@ -564,27 +564,27 @@ namespace TMQuickControl
 					Console.WriteLine("X Step Move");
 					break;
 				case "Y":
-					D *= (double)step;
+					D *= step;
 					strY = D.ToString("N1");
 					Console.WriteLine("Y Step Move");
 					break;
 				case "Z":
-					D *= (double)step;
+					D *= step;
 					strZ = D.ToString("N1");
 					Console.WriteLine("Z Step Move");
 					break;
 				case "RX":
-					D *= (double)step;
+					D *= step;
 					strRx = D.ToString("N1");
 					Console.WriteLine("RX Step Move");
 					break;
 				case "RY":
-					D *= (double)step;
+					D *= step;
 					strRy = D.ToString("N1");
 					Console.WriteLine("RY Step Move");
 					break;
 				case "RZ":
-					D *= (double)step;
+					D *= step;
 					strRz = D.ToString("N1");
 					Console.WriteLine("RZ Step Move");
 					break;
@@ -661,7 +661,7 @@ namespace TMQuickControl
 					if(button_times == 0)
 						strX =(step+postF_Position[0]).ToString() ;
 					else
-						strX =(PreStep+ (step*(float)button_times)+postF_Position[0]).ToString() ;
+						strX =(PreStep+ (step*button_times)+postF_Position[0]).ToString() ;
 					Console.WriteLine("X Step Move");
 					break;
 				case "Y":
@@ -681,7 +681,7 @@ namespace TMQuickControl
 				case "RX":
 					// Rotation axes ignore the hold count and always add exactly one step.
 					strRx =(step+postF_Position[3]).ToString() ;
-					System.Console.WriteLine("RX Step Move");
+					Console.WriteLine("RX Step Move");
 					break;
 				case "RY":
 					strRy =(step+postF_Position[4]).ToString() ;
@@ -790,21 +790,21 @@ namespace TMQuickControl
 					case "Short1":
 						// Every pattern ends with "0" written, so the light is always left off.
 						Communicate.TM_Robot_CMD_Write(2065,"1");
-						System.Threading.Thread.Sleep(100);
+						Thread.Sleep(100);
 						Communicate.TM_Robot_CMD_Write(2065,"0");
 						break;
 					case "Short2":
 						Communicate.TM_Robot_CMD_Write(2065,"1");
-						System.Threading.Thread.Sleep(100);
+						Thread.Sleep(100);
 						Communicate.TM_Robot_CMD_Write(2065,"0");
-						System.Threading.Thread.Sleep(100);
+						Thread.Sleep(100);
 						Communicate.TM_Robot_CMD_Write(2065,"1");
-						System.Threading.Thread.Sleep(100);
+						Thread.Sleep(100);
 						Communicate.TM_Robot_CMD_Write(2065,"0");
 						break;
 					case "Long1":
 						Communicate.TM_Robot_CMD_Write(2065,"1");
-						System.Threading.Thread.Sleep(500);
+						Thread.Sleep(500);
 						Communicate.TM_Robot_CMD_Write(2065,"0");
 						break;
 					default:
