@@ -11,9 +11,9 @@ namespace QuavaVia
     {
         #region UI Var
         /// <summary>
-        /// SitckAlive.
+        /// StickAlive.
         /// </summary>
-        public static bool bSitckAlive = false;
+        public static bool bStickAlive = false;
         /// <summary>
         /// ModbusStatus.
         /// </summary>
@@ -61,11 +61,11 @@ namespace QuavaVia
 
                         if (sAlive == "True")
                         {
-                            bSitckAlive = true;
+                            bStickAlive = true;
                         }
                         else
                         {
-                            bSitckAlive = false;
+                            bStickAlive = false;
                         }
                         Thread.Sleep(100);
                     }
@@ -186,12 +186,12 @@ namespace QuavaVia
                     if (!String.IsNullOrEmpty(sRead))
                     {
                         string[] tempRead = sRead.Split(':');
-                        string[] tempRead2 = tempRead[1].Split(',');
+                        string[] sValues = tempRead[1].Split(',');
                         // Codes that no case handles are read and ignored.
                         switch (Convert.ToInt32(tempRead[0]))
                         {
                             case 1:
-                                if (tempRead2[0] == "True")
+                                if (sValues[0] == "True")
                                 {
                                     bJoyStickDongle = true;
                                 }
@@ -201,7 +201,7 @@ namespace QuavaVia
                                 }
                                 break;
                             case 2:
-                                if (tempRead2[0] == "True")
+                                if (sValues[0] == "True")
                                 {
                                     bModbusStatus = true;
                                 }
@@ -211,7 +211,7 @@ namespace QuavaVia
                                 }
                                 break;
                             case 3:
-                                if (tempRead2[0] == "True")
+                                if (sValues[0] == "True")
                                 {
                                     bJoyStickUSB = true;
                                 }
@@ -221,27 +221,27 @@ namespace QuavaVia
                                 }
                                 break;
                             case 11:
-                                if (Convert.ToInt32(tempRead2[0]) == 1) // get current axis = Linear X
+                                if (Convert.ToInt32(sValues[0]) == 1) // get current axis = Linear X
                                 {
                                     MainWindow.sCurAxial = "Linear X";
                                 }
-                                else if (Convert.ToInt32(tempRead2[0]) == 2) // get current axis = Linear Y
+                                else if (Convert.ToInt32(sValues[0]) == 2) // get current axis = Linear Y
                                 {
                                     MainWindow.sCurAxial = "Linear Y";
                                 }
-                                else if (Convert.ToInt32(tempRead2[0]) == 3) // get current axis = Linear Z
+                                else if (Convert.ToInt32(sValues[0]) == 3) // get current axis = Linear Z
                                 {
                                     MainWindow.sCurAxial = "Linear Z";
                                 }
-                                else if (Convert.ToInt32(tempRead2[0]) == 4) // get current axis = Rotation X
+                                else if (Convert.ToInt32(sValues[0]) == 4) // get current axis = Rotation X
                                 {
                                     MainWindow.sCurAxial = "Rotation X";
                                 }
-                                else if (Convert.ToInt32(tempRead2[0]) == 5) // get current axis = Rotation Y
+                                else if (Convert.ToInt32(sValues[0]) == 5) // get current axis = Rotation Y
                                 {
                                     MainWindow.sCurAxial = "Rotation Y";
                                 }
-                                else if (Convert.ToInt32(tempRead2[0]) == 6) // get current axis = Rotation Z
+                                else if (Convert.ToInt32(sValues[0]) == 6) // get current axis = Rotation Z
                                 {
                                     MainWindow.sCurAxial = "Rotation Z";
                                 }
@@ -355,7 +355,7 @@ namespace QuavaVia
             // which can split a UTF-16 character in half.
             if (len > UInt16.MaxValue)
             {
-                len = (int)UInt16.MaxValue;
+                len = UInt16.MaxValue;
             }
             try
             {

@@ -28,7 +28,7 @@ namespace QuavaVia
         /// </summary>
         public bool bComboReg = false;
 
-        Thread TMQucikControlAlive = new Thread(Communicate.CommAlive);
+        Thread TMQuickControlAlive = new Thread(Communicate.CommAlive);
         Thread CommStaticRead = new Thread(Communicate.CommUIStaticRead);
         Thread CommDynamicRead = new Thread(Communicate.CommUIDynamicRead);
 
@@ -41,11 +41,11 @@ namespace QuavaVia
         {
             InitializeComponent();
 
-            TMQucikControlAlive.IsBackground = true;
+            TMQuickControlAlive.IsBackground = true;
             CommStaticRead.IsBackground = true;
             CommDynamicRead.IsBackground = true;
            
-            TMQucikControlAlive.Start();
+            TMQuickControlAlive.Start();
             CommStaticRead.Start();
             CommDynamicRead.Start();
 
@@ -166,7 +166,7 @@ namespace QuavaVia
         private void timer_Alive(object sender, EventArgs e)
         {
             // The lamp is green while the alive flag is set and gray otherwise.
-            if (Communicate.bSitckAlive) 
+            if (Communicate.bStickAlive) 
             {
                 bdStickAlive.Background = Brushes.Green;
             }
@@ -182,7 +182,7 @@ namespace QuavaVia
         /// </summary>
         private void timer_Shadow(object sender, EventArgs e)
         {
-            OperatingSystem oppSys = System.Environment.OSVersion;
+            OperatingSystem oppSys = Environment.OSVersion;
             
            
             // An empty or null key is skipped, so the label keeps its last resolved text.
@@ -282,12 +282,12 @@ namespace QuavaVia
 
             // This must run in Loaded, because the Viewbox ActualWidth and ActualHeight are 0
             // before layout.
-            Size virtulScreenSize = new Size();
-            virtulScreenSize.Width = SystemParameters.FullPrimaryScreenWidth;
-            virtulScreenSize.Height = SystemParameters.FullPrimaryScreenHeight;
-            virtulScreenSize = get_real_screen_size(virtulScreenSize);
-            StickControlWindow.Height = virtulScreenSize.Height;
-            StickControlWindow.Width = virtulScreenSize.Width;
+            Size virtualScreenSize = new Size();
+            virtualScreenSize.Width = SystemParameters.FullPrimaryScreenWidth;
+            virtualScreenSize.Height = SystemParameters.FullPrimaryScreenHeight;
+            virtualScreenSize = get_real_screen_size(virtualScreenSize);
+            StickControlWindow.Height = virtualScreenSize.Height;
+            StickControlWindow.Width = virtualScreenSize.Width;
 
             // These are DispatcherTimers, so both ticks run on the UI thread and may touch
             // controls directly. The alive lamp refreshes every 100 ms and the pose every 50 ms.
@@ -330,16 +330,15 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepLinItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepLin.SelectedValue, nfi);
+            float regValue = Convert.ToSingle(cbLowStepLin.SelectedValue, nfi);
             // The low linear step only grows while it is below 1. For example, 0.9 goes to 1.0 and
             // then stops.
-            if (regVaule >= 1)
+            if (regValue >= 1)
                 return;
             // Math.Round to one decimal removes float drift, so 0.3f + 0.1 shows as "0.4" and not
             // "0.39999". The format object nfi is built from a fresh NumberFormatInfo, so "." is
             // the separator whatever the machine culture is; the item texts are read back with it.
-            cbLowStepLinItem.Content = Math.Round(regVaule + 0.1, 1).ToString("N", nfi);
+            cbLowStepLinItem.Content = Math.Round(regValue + 0.1, 1).ToString("N", nfi);
             if (cbLowStepLin.Items.Count > 4)
             {
                 // The flag is raised before RemoveAt because removing the selected fifth item
@@ -360,12 +359,11 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepLinItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepLin.SelectedValue, nfi);
+            float regValue = Convert.ToSingle(cbLowStepLin.SelectedValue, nfi);
             // The low step floor is 0.1, so the smallest reachable value is 0.1.
-            if (regVaule <= 0.1f)
+            if (regValue <= 0.1f)
                 return;
-            cbLowStepLinItem.Content = Math.Round(regVaule - 0.1, 1).ToString("N", nfi);
+            cbLowStepLinItem.Content = Math.Round(regValue - 0.1, 1).ToString("N", nfi);
             if (cbLowStepLin.Items.Count>4)
             {
                 bComboReg = true;
@@ -380,11 +378,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepLinItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepLin.SelectedValue, nfi);
-            if (regVaule >= 5)
+            float regValue = Convert.ToSingle(cbHighStepLin.SelectedValue, nfi);
+            if (regValue >= 5)
                 return;
-            cbHighStepLinItem.Content = Math.Round(regVaule + 0.5, 1).ToString("N", nfi);
+            cbHighStepLinItem.Content = Math.Round(regValue + 0.5, 1).ToString("N", nfi);
             if (cbHighStepLin.Items.Count > 4)
             {
                 bComboReg = true;
@@ -399,13 +396,12 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepLinItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepLin.SelectedValue, nfi);
+            float regValue = Convert.ToSingle(cbHighStepLin.SelectedValue, nfi);
             // The high step moves in 0.5 steps between 1.0 and 5.0. For example, 1.5 goes down to
             // 1.0, and 1.0 is refused.
-            if (regVaule <= 1)
+            if (regValue <= 1)
                 return;
-            cbHighStepLinItem.Content = Math.Round(regVaule - 0.5, 1).ToString("N", nfi);
+            cbHighStepLinItem.Content = Math.Round(regValue - 0.5, 1).ToString("N", nfi);
             if (cbHighStepLin.Items.Count > 4)
             {
                 bComboReg = true;
@@ -420,11 +416,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepLinItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepLin.SelectedValue, nfi);
-            if (regVaule >= 5)
+            float regValue = Convert.ToSingle(cbDisStepLin.SelectedValue, nfi);
+            if (regValue >= 5)
                 return;
-            cbDisStepLinItem.Content = Math.Round(regVaule + 0.5, 1).ToString("N", nfi);
+            cbDisStepLinItem.Content = Math.Round(regValue + 0.5, 1).ToString("N", nfi);
             if (cbDisStepLin.Items.Count > 4)
             {
                 bComboReg = true;
@@ -439,13 +434,12 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepLinItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepLin.SelectedValue, nfi);
+            float regValue = Convert.ToSingle(cbDisStepLin.SelectedValue, nfi);
             // The distance step may go down to 0 but not below. For example, 0.5 goes to 0.0, and
             // 0.0 is refused.
-            if (regVaule <= 0)
+            if (regValue <= 0)
                 return;
-            cbDisStepLinItem.Content = Math.Round(regVaule - 0.5, 1).ToString("N", nfi);
+            cbDisStepLinItem.Content = Math.Round(regValue - 0.5, 1).ToString("N", nfi);
             if (cbDisStepLin.Items.Count > 4)
             {
                 bComboReg = true;
@@ -460,11 +454,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepRotItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepRot.SelectedValue, nfi);
-            if (regVaule >= 1)
+            float regValue = Convert.ToSingle(cbLowStepRot.SelectedValue, nfi);
+            if (regValue >= 1)
                 return;
-            cbLowStepRotItem.Content = Math.Round(regVaule + 0.1, 1).ToString("N", nfi);
+            cbLowStepRotItem.Content = Math.Round(regValue + 0.1, 1).ToString("N", nfi);
             if (cbLowStepRot.Items.Count > 4)
             {
                 bComboReg = true;
@@ -479,11 +472,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbLowStepRotItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbLowStepRot.SelectedValue, nfi);
-            if (regVaule <= 0.1f)
+            float regValue = Convert.ToSingle(cbLowStepRot.SelectedValue, nfi);
+            if (regValue <= 0.1f)
                 return;
-            cbLowStepRotItem.Content = Math.Round(regVaule - 0.1, 1).ToString("N", nfi);
+            cbLowStepRotItem.Content = Math.Round(regValue - 0.1, 1).ToString("N", nfi);
             if (cbLowStepRot.Items.Count > 4)
             {
                 bComboReg = true;
@@ -498,11 +490,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepRotItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepRot.SelectedValue, nfi);
-            if (regVaule >= 5)
+            float regValue = Convert.ToSingle(cbHighStepRot.SelectedValue, nfi);
+            if (regValue >= 5)
                 return;
-            cbHighStepRotItem.Content = Math.Round(regVaule + 0.5, 1).ToString("N", nfi);
+            cbHighStepRotItem.Content = Math.Round(regValue + 0.5, 1).ToString("N", nfi);
             if (cbHighStepRot.Items.Count > 4)
             {
                 bComboReg = true;
@@ -517,11 +508,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbHighStepRotItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbHighStepRot.SelectedValue, nfi);
-            if (regVaule <= 1)
+            float regValue = Convert.ToSingle(cbHighStepRot.SelectedValue, nfi);
+            if (regValue <= 1)
                 return;
-            cbHighStepRotItem.Content = Math.Round(regVaule - 0.5, 1).ToString("N", nfi);
+            cbHighStepRotItem.Content = Math.Round(regValue - 0.5, 1).ToString("N", nfi);
             if (cbHighStepRot.Items.Count > 4)
             {
                 bComboReg = true;
@@ -536,13 +526,12 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepRotItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepRot.SelectedValue, nfi);
-            if (regVaule >= 5)
+            float regValue = Convert.ToSingle(cbDisStepRot.SelectedValue, nfi);
+            if (regValue >= 5)
                 return;
             // The rotary distance moves in whole steps of 1 between 0 and 5. For example, 4.0 goes
             // to 5.0 and then stops.
-            cbDisStepRotItem.Content = Math.Round(regVaule + 1, 1).ToString("N", nfi);
+            cbDisStepRotItem.Content = Math.Round(regValue + 1, 1).ToString("N", nfi);
             if (cbDisStepRot.Items.Count > 4)
             {
                 bComboReg = true;
@@ -557,11 +546,10 @@ namespace QuavaVia
         {
             nfi.NumberDecimalDigits = 1;
             ComboBoxItem cbDisStepRotItem = new ComboBoxItem();
-            float regVaule = 0;
-            regVaule = Convert.ToSingle(cbDisStepRot.SelectedValue, nfi);
-            if (regVaule <= 0)
+            float regValue = Convert.ToSingle(cbDisStepRot.SelectedValue, nfi);
+            if (regValue <= 0)
                 return;
-            cbDisStepRotItem.Content = Math.Round(regVaule - 1, 1).ToString("N", nfi);
+            cbDisStepRotItem.Content = Math.Round(regValue - 1, 1).ToString("N", nfi);
             if (cbDisStepRot.Items.Count > 4)
             {
                 bComboReg = true;
@@ -580,7 +568,7 @@ namespace QuavaVia
             // The handler sends only after the alive thread has started and only when no
             // programmatic removal is under way. Every change sends all six step sizes, not just
             // the one that changed.
-            if (TMQucikControlAlive.IsAlive && bComboReg==false) 
+            if (TMQuickControlAlive.IsAlive && bComboReg==false) 
             {
                 // The message is the code "12:" followed by the six SelectedValue strings in fixed
                 // order. With the defaults it reads "12:0.1,1.0,1.0,0.1,1.0,1.0".
@@ -600,7 +588,7 @@ namespace QuavaVia
             Communicate CommWrite = new Communicate();
 
 
-            if (TMQucikControlAlive.IsAlive && bComboReg == false)
+            if (TMQuickControlAlive.IsAlive && bComboReg == false)
             {
                 CommWrite.CommUIStaticWrite("12:" +
                     cbLowStepLin.SelectedValue.ToString() + "," +
@@ -617,7 +605,7 @@ namespace QuavaVia
             Communicate CommWrite = new Communicate();
 
 
-            if (TMQucikControlAlive.IsAlive && bComboReg == false)
+            if (TMQuickControlAlive.IsAlive && bComboReg == false)
             {
                 CommWrite.CommUIStaticWrite("12:" +
                     cbLowStepLin.SelectedValue.ToString() + "," +
@@ -634,7 +622,7 @@ namespace QuavaVia
             Communicate CommWrite = new Communicate();
 
 
-            if (TMQucikControlAlive.IsAlive && bComboReg == false)
+            if (TMQuickControlAlive.IsAlive && bComboReg == false)
             {
                 CommWrite.CommUIStaticWrite("12:" +
                     cbLowStepLin.SelectedValue.ToString() + "," +
@@ -651,7 +639,7 @@ namespace QuavaVia
             Communicate CommWrite = new Communicate();
 
 
-            if (TMQucikControlAlive.IsAlive && bComboReg == false)
+            if (TMQuickControlAlive.IsAlive && bComboReg == false)
             {
                 CommWrite.CommUIStaticWrite("12:" +
                     cbLowStepLin.SelectedValue.ToString() + "," +
@@ -668,7 +656,7 @@ namespace QuavaVia
             Communicate CommWrite = new Communicate();
 
 
-            if (TMQucikControlAlive.IsAlive && bComboReg == false)
+            if (TMQuickControlAlive.IsAlive && bComboReg == false)
             {
                 CommWrite.CommUIStaticWrite("12:" +
                     cbLowStepLin.SelectedValue.ToString() + "," +
