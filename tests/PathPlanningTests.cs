@@ -69,12 +69,12 @@ namespace Tests
             Orientation or = new Orientation(new double[] { 0, 0, 0 }, new double[] { 0, 30, 0 });
             double[] start = or.CalOrientAt(0, 0, 30, 100, 1000);
             Assert.Equal(0, start[1], 6);
-            Assert.Equal(30, or.getTheda(), 6);
+            Assert.Equal(30, or.getTheta(), 6);
             double[] end = or.CalOrientAt(or.getTm(), 0, 30, 100, 1000);
             Assert.Equal(30, end[1], 6);
             // A half turn: the end matrix is reached about the right axis.
             Orientation half = new Orientation(new double[] { 0, 0, 0 }, new double[] { -180, 0, -90 });
-            Assert.Equal(180, half.getTheda(), 6);
+            Assert.Equal(180, half.getTheta(), 6);
             half.CalOrientAt(0, 0, 30, 100, 1000);
             half.CalOrientAt(half.getTm(), 0, 30, 100, 1000);
             for (int i = 0; i < 3; i++)
@@ -83,7 +83,7 @@ namespace Tests
             // Equal orientations whose relative rotation's trace rounds to just above 3.
             double[] same = { -170, 8, -27 };
             Orientation none = new Orientation(same, same);
-            Assert.Equal(0, none.getTheda());
+            Assert.Equal(0, none.getTheta());
             Assert.Equal(same, none.CalOrientByFraction(0.5));
         }
 
@@ -93,8 +93,8 @@ namespace Tests
             double[] V = { 100, 30 }, A = { 500, 100 }, J = { 5000, 1000 };
             Line line = new Line(new double[] { 0, 0, 0 }, new double[] { 100, 50, 20 },
                                  new double[] { 0, 0, 0 }, new double[] { 0, 30, 0 });
-            Assert.Equal(new double[] { 0, 0, 0, 0, 0, 0 }, line.CalPoxAt(0, 0, V, A, J));
-            double[] end = line.CalPoxAt(line.getTm(), 0, V, A, J);
+            Assert.Equal(new double[] { 0, 0, 0, 0, 0, 0 }, line.CalPosAt(0, 0, V, A, J));
+            double[] end = line.CalPosAt(line.getTm(), 0, V, A, J);
             double[] expected = { 100, 50, 20, 0, 30, 0 };
             for (int i = 0; i < 6; i++) Assert.Equal(expected[i], end[i], 6);
         }

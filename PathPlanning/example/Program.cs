@@ -14,13 +14,13 @@ namespace PathPlanningExample
             double[] V = { 100, 30 }, A = { 500, 100 }, J = { 5000, 1000 };
             Line line = new Line(new double[] { 0, 0, 0 }, new double[] { 100, 50, 20 },
                                  new double[] { 0, 0, 0 }, new double[] { 0, 30, 0 });
-            line.CalPoxAt(0, 0, V, A, J);
+            line.CalPosAt(0, 0, V, A, J);
             double T = line.getTm();
             Console.WriteLine("Line, T = " + T.ToString("F4") + " s");
             for (int i = 0; i <= 4; i++)
             {
                 double t = T * i / 4;
-                Console.WriteLine("  t=" + t.ToString("F4") + " pose=" + Join(line.CalPoxAt(t, 0, V, A, J)));
+                Console.WriteLine("  t=" + t.ToString("F4") + " pose=" + Join(line.CalPosAt(t, 0, V, A, J)));
             }
 
             MultiJog jogs = new MultiJog(new OneJog(0, 90));

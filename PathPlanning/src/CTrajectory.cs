@@ -82,8 +82,7 @@ public class CTrajectory
     }
     public double[] posBlendingAt(double t,double V, double A, double J)
     {
-        double[] temp = new double[3];
-        double[] result=temp;
+        double[] result = new double[3];
         if (!areAllPlanned)
         {
             // Planning is skipped when it has already been done, so limits passed on later calls
@@ -96,13 +95,12 @@ public class CTrajectory
         double Ti = CProfile[0].getTm()/2;
         double Tii = CProfile[0].getTm() - Ti;
         double Tj = Tii + CProfile[1].getTm() - Ti;
-        double i = 0;
         int r;
         for (r = 0; r < 3; r++)
         {
             // Only the first three segments and three coordinates are summed, so this needs at
             // least four points of three components each.
-            result[r] = Points[0][r] + CProfile[0].CalDeltaXAt(t - i)[r] + CProfile[1].CalDeltaXAt(t -Tii)[r] + CProfile[2].CalDeltaXAt(t - Tj)[r];
+            result[r] = Points[0][r] + CProfile[0].CalDeltaXAt(t)[r] + CProfile[1].CalDeltaXAt(t -Tii)[r] + CProfile[2].CalDeltaXAt(t - Tj)[r];
         }
         return result;
     }
@@ -115,11 +113,10 @@ public class CTrajectory
         double Ti = CProfile[0].getTm()/2;
         double Tii = CProfile[0].getTm() - Ti;
         double Tj = Tii + CProfile[1].getTm() - Ti;
-        double i = 0;
         int r;
         for (r = 0; r < 3; r++)
         {
-            result[r] = CProfile[0].CalVelAt(t - i)[r] + CProfile[1].CalVelAt(t - Tii)[r] + CProfile[2].CalVelAt(t - Tj)[r];
+            result[r] = CProfile[0].CalVelAt(t)[r] + CProfile[1].CalVelAt(t - Tii)[r] + CProfile[2].CalVelAt(t - Tj)[r];
         }
         return result;
     }
@@ -130,11 +127,10 @@ public class CTrajectory
         double Ti = CProfile[0].getTm()/2;
         double Tii = CProfile[0].getTm() - Ti;
         double Tj = Tii + CProfile[1].getTm() - Ti;
-        double i = 0;
         int r;
         for (r = 0; r < 3; r++)
         {
-            result[r] = CProfile[0].CalAccAt(t - i)[r] + CProfile[1].CalAccAt(t - Tii)[r] + CProfile[2].CalAccAt(t - Tj)[r];
+            result[r] = CProfile[0].CalAccAt(t)[r] + CProfile[1].CalAccAt(t - Tii)[r] + CProfile[2].CalAccAt(t - Tj)[r];
         }
         return result;
     }

@@ -18,7 +18,7 @@ namespace PathPlanning
         /// - false: the Plan() has NOT been called;
         /// - true: the Plan() has been called.
         /// </summary>
-        private bool _MoveAllPalnned;
+        private bool _MoveAllPlanned;
 
         /// <summary>
         /// 默认构造函数
@@ -29,7 +29,7 @@ namespace PathPlanning
             _Tr = new Translation();
             _Or = new Orientation();
             _T = 0;
-            _MoveAllPalnned = false;
+            _MoveAllPlanned = false;
         }
 
         public Line(double[] p1, double[] p2, double[] o1, double[] o2)
@@ -40,7 +40,7 @@ namespace PathPlanning
             _Tr = new Translation(p1, p2);
             _Or = new Orientation(o1, o2);
             _T = 0;
-            _MoveAllPalnned = false;
+            _MoveAllPlanned = false;
         }
 
         /// <summary>
@@ -52,11 +52,11 @@ namespace PathPlanning
             return _T;
         }
 
-        public double[] CalPoxAt(double t, double T, double[] V, double[] A, double[] J)
+        public double[] CalPosAt(double t, double T, double[] V, double[] A, double[] J)
         {
             // Both parts are planned with T, and then both are replanned to the larger Tm so that
             // they finish together.
-            if (!_MoveAllPalnned)
+            if (!_MoveAllPlanned)
             {
                 // Index 0 holds the translation limits and index 1 the orientation limits.
                 _Tr.Plan(T, V[0], A[0], J[0]);
@@ -70,23 +70,20 @@ namespace PathPlanning
                 /// re-plan based on the larger one _T
                 _Tr.Plan(_T, V[0], A[0], J[0]);
                 _Or.Plan(_T, V[1], A[1], J[1]);
-                _MoveAllPalnned = true;
+                _MoveAllPlanned = true;
             }
 
             // Elements 0 to 2 are the position; elements 3 to 5 are the Euler angles.
-            double[] pox = new double[3 + 3]; // three axis and Euler angles(RZ, RZ' and RZ'')
-            double[] posT = new double[3];
-            double[] posO = new double[3];
+            double[] pos = new double[3 + 3]; // three axis and Euler angles(RZ, RZ' and RZ'')
+            double[] posT = _Tr.CalPosAt(t, _T, V[0], A[0], J[0]);
+            double[] posO = _Or.CalOrientAt(t, _T, V[1], A[1], J[1]);
 
-            posT = _Tr.CalPosAt(t, _T, V[0], A[0], J[0]);
-            posO = _Or.CalOrientAt(t, _T, V[1], A[1], J[1]);
-
-            for (int i = 0; i < (3); i++)
+            for (int i = 0; i < 3; i++)
             {
-                pox[i] = posT[i];
-                pox[i + 3] = posO[i];
+                pos[i] = posT[i];
+                pos[i + 3] = posO[i];
             }
-            return pox;
+            return pos;
         } 
     }
 }

@@ -20,13 +20,13 @@ namespace PathPlanning
         /// False: not planned.
         /// True: planned.
         /// </summary>
-        private bool _MoveAllPalnned;
+        private bool _MoveAllPlanned;
 
         public MultiJog()
         {
             _jogPath = new List<OneJog>(1);
             _TMoveAll = 0.0;
-            _MoveAllPalnned = false;
+            _MoveAllPlanned = false;
         }
 
         public MultiJog(OneJog newJog)
@@ -34,7 +34,7 @@ namespace PathPlanning
             _jogPath = new List<OneJog>(1);
             _jogPath.Add(newJog);
             // _TMoveAll keeps its default of 0 here.
-            _MoveAllPalnned = false;
+            _MoveAllPlanned = false;
         }
 
         ~MultiJog()
@@ -51,7 +51,7 @@ namespace PathPlanning
         {
             _jogPath.Add(newJog);
             // Adding a jog forces the common duration to be recomputed on the next call.
-            _MoveAllPalnned = false;
+            _MoveAllPlanned = false;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace PathPlanning
         {
             double[] pos = new double[_jogPath.Count];
 
-            if (!_MoveAllPalnned)
+            if (!_MoveAllPlanned)
             {
                 CalTMoveAll(T, V, A, J);
             }
@@ -77,7 +77,7 @@ namespace PathPlanning
         {
             double[] vel = new double[_jogPath.Count];
 
-            if (!_MoveAllPalnned)
+            if (!_MoveAllPlanned)
             {
                 CalTMoveAll(T, V, A, J);
             }
@@ -92,7 +92,7 @@ namespace PathPlanning
         {
             double[] acc = new double[_jogPath.Count];
 
-            if (!_MoveAllPalnned)
+            if (!_MoveAllPlanned)
             {
                 CalTMoveAll(T, V, A, J);
             }
@@ -122,7 +122,7 @@ namespace PathPlanning
                 _jogPath[i].Plan(_TMoveAll, V[i], A[i], J[i]);
             }
 
-            _MoveAllPalnned = true;
+            _MoveAllPlanned = true;
         }
     }
 }

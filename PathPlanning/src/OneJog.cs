@@ -58,7 +58,7 @@ namespace PathPlanning
 
         public double CalPosAt(double t, double T, double V, double A, double J)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 Plan(T, V, A, J);
             }
@@ -72,7 +72,7 @@ namespace PathPlanning
 
         public double CalPosAt(double t)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return 0;
             }
@@ -85,7 +85,7 @@ namespace PathPlanning
 
         public double CalVelAt(double t, double T, double V, double A, double J)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 Plan(T, V, A, J);
             }
@@ -102,7 +102,7 @@ namespace PathPlanning
 
         public double CalVelAt(double t)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return 0;
             }
@@ -118,7 +118,7 @@ namespace PathPlanning
 
         public double CalAccAt(double t, double T, double V, double A, double J)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 Plan(T, V, A, J);
             }
@@ -134,7 +134,7 @@ namespace PathPlanning
 
         public double CalAccAt(double t)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return 0;
             }

@@ -17,10 +17,10 @@ namespace PathPlanning
         private double[] _Kaxis;
 
         /// <summary>
-        /// (Angle-axis) Theda <=> S-Curve Dist
+        /// (Angle-axis) Theta <=> S-Curve Dist
         /// The angle should be feed into the S-CURVE Dist.
         /// </summary>
-        private double _Theda;
+        private double _Theta;
 
         public Orientation()
         {
@@ -31,7 +31,7 @@ namespace PathPlanning
             _R = new double[3, 3];
             _RKT = new double[3, 3];
             _Kaxis = new double[3];
-            _Theda = 0.0;
+            _Theta = 0.0;
         }
 
         public Orientation(double[] newOrientStart, double[] newOrientEnd)
@@ -48,8 +48,8 @@ namespace PathPlanning
             _R = new double[3, 3];
             _RKT = new double[3, 3];
             _Kaxis = new double[3];
-            _Theda = 0.0;
-            // _Theda and _Kaxis are computed once here and become the S-curve distance.
+            _Theta = 0.0;
+            // _Theta and _Kaxis are computed once here and become the S-curve distance.
             CalAngleAxis();
         }
 
@@ -73,9 +73,9 @@ namespace PathPlanning
             return _Kaxis;
         }
 
-        public double getTheda()
+        public double getTheta()
         {
-            return _Theda;
+            return _Theta;
         }
 
         public double[,] getR1()
@@ -154,18 +154,18 @@ namespace PathPlanning
         {
             // With no rotation, _Kaxis may not be set, so the start orientation array is returned
             // as is.
-            if(_Theda == 0)
+            if(_Theta == 0)
             {
                 return _OrientStart;
             }
 
-            CalRotMatrixByAxis(_Theda * fraction);
+            CalRotMatrixByAxis(_Theta * fraction);
 
             return RtrvEulerAng(_R);
         }
 
         /// <summary>
-        /// _Theda here is absolute value since _Theda is calculated from acos.
+        /// _Theta here is absolute value since _Theta is calculated from acos.
         /// </summary>
         /// <param name="t"></param>
         /// <param name="T"></param>
@@ -175,11 +175,11 @@ namespace PathPlanning
         /// <returns></returns>
         public double[] CalOrientAt(double t, double T, double V, double A, double J)
         {
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 CalAngleAxis();
             }
-            // CalX returns an angle in degrees here, because the distance is _Theda.
+            // CalX returns an angle in degrees here, because the distance is _Theta.
             CalRotMatrixByAxis(CalX(t, T, V, A, J));
             return RtrvEulerAng(_R);
         }
@@ -234,7 +234,7 @@ namespace PathPlanning
         }
 
         /// <summary>
-        /// Called by CalOrientAt(), to calculate angle-axis parameters _Theda and _Kaxis[3].
+        /// Called by CalOrientAt(), to calculate angle-axis parameters _Theta and _Kaxis[3].
         /// </summary>
         private void CalAngleAxis()
         {
@@ -254,13 +254,13 @@ namespace PathPlanning
 
             // From the trace of a rotation matrix, cos(theta) = (trace-1)/2, giving theta in the
             // range 0 to pi.
-            _Theda = Math.Acos(Math.Max(-1.0, Math.Min(1.0, (_R[0, 0] + _R[1, 1] + _R[2, 2] - 1) / 2)));
+            _Theta = Math.Acos(Math.Max(-1.0, Math.Min(1.0, (_R[0, 0] + _R[1, 1] + _R[2, 2] - 1) / 2)));
 
             // At theta 0 the axis cannot be taken from the skew part, and _Kaxis keeps its
             // previous values.
-            if (Math.Sin(_Theda) != 0)
+            if (Math.Sin(_Theta) != 0)
             {
-                double coff = 1 / (2 * Math.Sin(_Theda));
+                double coff = 1 / (2 * Math.Sin(_Theta));
                 _Kaxis[0] = coff * (_R[2, 1] - _R[1, 2]);
                 _Kaxis[1] = coff * (_R[0, 2] - _R[2, 0]);
                 _Kaxis[2] = coff * (_R[1, 0] - _R[0, 1]);
@@ -268,9 +268,9 @@ namespace PathPlanning
             // Towards pi the skew part vanishes, so past pi/2 the axis is taken from the symmetric
             // part, (R + R')/2 = cos(theta) I + (1 - cos(theta)) k k', at its largest diagonal
             // entry m, with the sign the skew part gives.
-            if (_Theda > Math.PI / 2)
+            if (_Theta > Math.PI / 2)
             {
-                double c = Math.Cos(_Theda);
+                double c = Math.Cos(_Theta);
                 int m = 0;
                 for (int i = 1; i < 3; i++)
                     if (_R[i, i] > _R[m, m]) m = i;
@@ -280,9 +280,9 @@ namespace PathPlanning
             }
 
             // Converted to degrees, so the S-curve profile runs in degrees.
-            _Theda = _Theda * 180 / Math.PI;
+            _Theta = _Theta * 180 / Math.PI;
 
-            setDist(_Theda);
+            setDist(_Theta);
         }
 
         /// <summary>
@@ -294,19 +294,19 @@ namespace PathPlanning
             // Rodrigues rotation about the unit axis _Kaxis. The result _R = _R1 * _RKT rotates
             // from the start orientation.
             double angRad = angDeg * Math.PI / 180.0;
-            double versTheda = 1.0 - Math.Cos(angRad);
-            double cTheda = Math.Cos(angRad);
-            double sTheda = Math.Sin(angRad);
+            double versTheta = 1.0 - Math.Cos(angRad);
+            double cTheta = Math.Cos(angRad);
+            double sTheta = Math.Sin(angRad);
 
-            _RKT[0, 0] = _Kaxis[0] * _Kaxis[0] * versTheda + cTheda;
-            _RKT[0, 1] = _Kaxis[0] * _Kaxis[1] * versTheda - _Kaxis[2] * sTheda;
-            _RKT[0, 2] = _Kaxis[0] * _Kaxis[2] * versTheda + _Kaxis[1] * sTheda;
-            _RKT[1, 0] = _Kaxis[0] * _Kaxis[1] * versTheda + _Kaxis[2] * sTheda;
-            _RKT[1, 1] = _Kaxis[1] * _Kaxis[1] * versTheda + cTheda;
-            _RKT[1, 2] = _Kaxis[1] * _Kaxis[2] * versTheda - _Kaxis[0] * sTheda;
-            _RKT[2, 0] = _Kaxis[0] * _Kaxis[2] * versTheda - _Kaxis[1] * sTheda;
-            _RKT[2, 1] = _Kaxis[1] * _Kaxis[2] * versTheda + _Kaxis[0] * sTheda;
-            _RKT[2, 2] = _Kaxis[2] * _Kaxis[2] * versTheda + cTheda;
+            _RKT[0, 0] = _Kaxis[0] * _Kaxis[0] * versTheta + cTheta;
+            _RKT[0, 1] = _Kaxis[0] * _Kaxis[1] * versTheta - _Kaxis[2] * sTheta;
+            _RKT[0, 2] = _Kaxis[0] * _Kaxis[2] * versTheta + _Kaxis[1] * sTheta;
+            _RKT[1, 0] = _Kaxis[0] * _Kaxis[1] * versTheta + _Kaxis[2] * sTheta;
+            _RKT[1, 1] = _Kaxis[1] * _Kaxis[1] * versTheta + cTheta;
+            _RKT[1, 2] = _Kaxis[1] * _Kaxis[2] * versTheta - _Kaxis[0] * sTheta;
+            _RKT[2, 0] = _Kaxis[0] * _Kaxis[2] * versTheta - _Kaxis[1] * sTheta;
+            _RKT[2, 1] = _Kaxis[1] * _Kaxis[2] * versTheta + _Kaxis[0] * sTheta;
+            _RKT[2, 2] = _Kaxis[2] * _Kaxis[2] * versTheta + cTheta;
 
             for (int i = 0; i < 3; i++)
             {
@@ -326,20 +326,20 @@ namespace PathPlanning
         {
             double[] ftEuler = new double[3];
 
-            double sinTheda, cosTheda_U0, cosTheda_U1, U0, U1, Theda;
+            double sinTheta, cosTheta_U0, U0, U1, Theta;
 
-            sinTheda = -R[2, 0];
-            cosTheda_U0 = Math.Sqrt(R[0, 0] * R[0, 0] + R[1, 0] * R[1, 0]);
+            sinTheta = -R[2, 0];
+            cosTheta_U0 = Math.Sqrt(R[0, 0] * R[0, 0] + R[1, 0] * R[1, 0]);
 
             U0 = 0.0; /// initiate here in case compiler throw 'undefined' error
             U1 = 0.0;
-            Theda = Math.Atan2(sinTheda, cosTheda_U0); /// now we have the value for (Theda) cth(5)
+            Theta = Math.Atan2(sinTheta, cosTheta_U0); /// now we have the value for (Theta) cth(5)
 
             // Near cos = 0 the first and last angles are coupled; U0 is left at 0 and only U1 is
             // solved.
-            if (Math.Abs(Math.Cos(Theda)) < 0.0001)
+            if (Math.Abs(Math.Cos(Theta)) < 0.0001)
             {
-                if (Theda > 0.0)
+                if (Theta > 0.0)
                 {
                     U1 = Math.Atan2(R[0, 1], R[1, 1]);
                 }
@@ -351,17 +351,17 @@ namespace PathPlanning
             else
             {
                 U0 = Math.Atan2(
-                    R[1, 0] / Math.Cos(Theda),
-                    R[0, 0] / Math.Cos(Theda));
+                    R[1, 0] / Math.Cos(Theta),
+                    R[0, 0] / Math.Cos(Theta));
                 U1 = Math.Atan2(
-                    R[2, 1] / Math.Cos(Theda),
-                    R[2, 2] / Math.Cos(Theda));
+                    R[2, 1] / Math.Cos(Theta),
+                    R[2, 2] / Math.Cos(Theta));
             }
 
             // The output order is reversed: U0 goes to index 2 and U1 to index 0, matching the
             // index order used by CalR1.
             ftEuler[2] = U0 * 180.0 / Math.PI;
-            ftEuler[1] = Theda * 180.0 / Math.PI;
+            ftEuler[1] = Theta * 180.0 / Math.PI;
             ftEuler[0] = U1 * 180.0 / Math.PI;
 
             return ftEuler;

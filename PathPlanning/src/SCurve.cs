@@ -119,7 +119,7 @@ namespace PathPlanning
             return _VelType;
         }
 
-        public bool getIsPlaned()
+        public bool getIsPlanned()
         {
             return _Planned;
         }

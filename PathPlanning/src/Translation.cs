@@ -107,7 +107,7 @@ namespace PathPlanning
         {
             double[] ftPos = new double[3];
 
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return ftPos;
             }
@@ -135,7 +135,7 @@ namespace PathPlanning
         {
             double[] deltaPos = new double[3];
 
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return deltaPos;
             }
@@ -164,7 +164,7 @@ namespace PathPlanning
         {
             double[] actVel = new double[3];
 
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return actVel;
             }
@@ -192,7 +192,7 @@ namespace PathPlanning
         {
             double[] actAcc = new double[3];
 
-            if (!getIsPlaned())
+            if (!getIsPlanned())
             {
                 return actAcc;
             }
