@@ -1113,7 +1113,7 @@ namespace TelleVan
         //A Bootloader on channel ‘SYSTEM’.The file will be downloaded and the Bootloader will be started.
         //A parameter file ‘CONFIG.NXD’ on channel ‘CIFX’. The file will be downloaded and will take set of parameters in use.
         //A file with any file type like ’parameter’. The file can be downloaded the file name of the parameter of the file will not be changed. 
-        private bool SysdeviceDownload(uint ulChannel, uint ulMode, string sFilePath, ref string errMsg)
+        private bool SysDeviceDownload(uint ulChannel, uint ulMode, string sFilePath, ref string errMsg)
         {
             bool bRet = true;
 
@@ -1159,7 +1159,7 @@ namespace TelleVan
             catch (Exception ex)
             {
                 errMsg = ex.ToString();
-                CommDataFun.writelog(TAG, "SysdeviceDownload() ex: " + ex.ToString(), false);
+                CommDataFun.writelog(TAG, "SysDeviceDownload() ex: " + ex.ToString(), false);
 
                 bRet = false;
             }
@@ -1173,7 +1173,7 @@ namespace TelleVan
         //Mailbox  
         //Register  
         //Dual-Ported Memory  
-        private bool SysdeviceUpload(uint ulChannel, uint ulMode, string sFileName, byte[] abFileData, ref string errMsg)
+        private bool SysDeviceUpload(uint ulChannel, uint ulMode, string sFileName, byte[] abFileData, ref string errMsg)
         {
             bool bRet = true;
 
@@ -1203,7 +1203,7 @@ namespace TelleVan
             catch (Exception ex)
             {
                 errMsg = ex.ToString();
-                CommDataFun.writelog(TAG, "SysdeviceUpload() ex: " + ex.ToString(), false);
+                CommDataFun.writelog(TAG, "SysDeviceUpload() ex: " + ex.ToString(), false);
 
                 bRet = false;
             }
@@ -1597,7 +1597,7 @@ namespace TelleVan
                 // A failing area is logged and the loop goes on, so the method returns true unless
                 // an exception is thrown. The area counts come from the last ChannelInformation
                 // read.
-                for (UInt32 i = 0; i < (uint)ulInAreaCnt; i++)
+                for (UInt32 i = 0; i < ulInAreaCnt; i++)
                 {
                     errMsg = string.Empty;
 
@@ -1612,7 +1612,7 @@ namespace TelleVan
                         showInfo(cifXUser.ChannelIOInformation);
                     }
                 }
-                for (UInt32 i = 0; i < (uint)ulOutAreaCnt; i++)
+                for (UInt32 i = 0; i < ulOutAreaCnt; i++)
                 {
                     errMsg = string.Empty;
 
@@ -1805,11 +1805,11 @@ namespace TelleVan
                 {
                     // The length comes from the marshalled size of the managed struct, so it
                     // follows that struct's layout.
-                    lRet = cifXUserObj.xChannelControlBlock(cifXUserObj.CIFX_CMD_READ_DATA, 0, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(cifXUser.NETX_CONTROL_BLOCKtag)));
+                    lRet = cifXUserObj.xChannelControlBlock(cifXUserObj.CIFX_CMD_READ_DATA, 0, (uint)Marshal.SizeOf(typeof(cifXUser.NETX_CONTROL_BLOCKtag)));
                 }
                 else if (iSetStatus == 2)
                 {
-                    lRet = cifXUserObj.xChannelControlBlock(cifXUserObj.CIFX_CMD_WRITE_DATA, 0, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(cifXUser.NETX_CONTROL_BLOCKtag)));
+                    lRet = cifXUserObj.xChannelControlBlock(cifXUserObj.CIFX_CMD_WRITE_DATA, 0, (uint)Marshal.SizeOf(typeof(cifXUser.NETX_CONTROL_BLOCKtag)));
                 }
 
                 if (lRet != cifxBase.CIFX_NO_ERROR)
@@ -1845,7 +1845,7 @@ namespace TelleVan
             {
                 int lRet = 0;
 
-                lRet = cifXUserObj.xChannelCommonStatusBlock(cifXUserObj.CIFX_CMD_READ_DATA, 0, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(cifXUser.NETX_COMMON_STATUS_BLOCKtag)));
+                lRet = cifXUserObj.xChannelCommonStatusBlock(cifXUserObj.CIFX_CMD_READ_DATA, 0, (uint)Marshal.SizeOf(typeof(cifXUser.NETX_COMMON_STATUS_BLOCKtag)));
                 if (lRet != cifxBase.CIFX_NO_ERROR)
                 {
                     errMsg = cifxBase.SetLastError(lRet);
@@ -1999,7 +1999,7 @@ namespace TelleVan
         /// Must run after SysDeviceOpen, because ChannelOpen uses the stored board name and channel
         /// index.
         /// </summary>
-        private bool ChannelHandingOpen(ref string errMsg)
+        private bool ChannelHandlingOpen(ref string errMsg)
         {
             errMsg = string.Empty;
 
@@ -2050,7 +2050,7 @@ namespace TelleVan
             return true;
         }
 
-        private bool ChannelHandingActivateBusCommunication(ref string errMsg)
+        private bool ChannelHandlingActivateBusCommunication(ref string errMsg)
         {
             errMsg = string.Empty;
 
@@ -2064,12 +2064,12 @@ namespace TelleVan
         }
 
         //20170413 add
-        private bool ChannelHandingClose(ref string errMsg)
+        private bool ChannelHandlingClose(ref string errMsg)
         {
             errMsg = string.Empty;
 
             // The configuration is unlocked before the host signals not-ready and the channel is
-            // closed, which reverses ChannelHandingOpen.
+            // closed, which reverses ChannelHandlingOpen.
             if (!ChannelConfigLock((int)cifXUserObj.CIFX_CONFIGURATION_UNLOCK, ref errMsg)) { return false; }
             if (!ChannelHostState((int)cifXUserObj.CIFX_HOST_STATE_NOT_READY, ref errMsg)) { return false; }
             if (!ChannelClose(ref errMsg)) { return false; }
@@ -2166,7 +2166,7 @@ namespace TelleVan
             }
 
             //Step 3 Prapare for communication with Firmware
-            if (!ChannelHandingOpen(ref errMsg))
+            if (!ChannelHandlingOpen(ref errMsg))
             {
                 cifXActive = false;
                 return CIFXDriverStatus.FailEnDisable;
@@ -2184,7 +2184,7 @@ namespace TelleVan
 
             // Step 99 Stop using Firmware          
             //Sets the communication state to off and closes the channel and the device.Necessary to release the adapter.             
-            if (!ChannelHandingClose(ref errMsg)) { cifXActive = false; return CIFXDriverStatus.FailEnDisable; }
+            if (!ChannelHandlingClose(ref errMsg)) { cifXActive = false; return CIFXDriverStatus.FailEnDisable; }
 
             // Step 99 
             if (!SysDeviceClose(ref errMsg)) { cifXActive = false; return CIFXDriverStatus.FailEnDisable; }
