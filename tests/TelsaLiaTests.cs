@@ -30,7 +30,7 @@ namespace Tests
 
         public static Process Start(string folder, string args)
         {
-            var psi = new ProcessStartInfo("script", "-qfc \"mono " + ProgramRun.RepoFile("007_TelsaLia/bin/Debug/TelsaLia.exe") + " " + args + "\" /dev/null")
+            var psi = new ProcessStartInfo("script", "-qfc \"mono " + ProgramRun.RepoFile("TelsaLia/bin/Debug/TelsaLia.exe") + " " + args + "\" /dev/null")
             {
                 WorkingDirectory = folder,
                 UseShellExecute = false,
@@ -38,7 +38,7 @@ namespace Tests
                 RedirectStandardInput = true,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables["LD_PRELOAD"] = ProgramRun.RepoFile("007_TelsaLia/bin/Debug/libserialshim.so");
+            psi.EnvironmentVariables["LD_PRELOAD"] = ProgramRun.RepoFile("TelsaLia/bin/Debug/libserialshim.so");
             Process p = Process.Start(psi);
             p.OutputDataReceived += (s, e) => { };
             p.BeginOutputReadLine();
