@@ -29,7 +29,7 @@ namespace TelsaLia
         bool IsStopRunning = false;
 
         FlowInterface flow = null;
-        List<SerialPort> Sports = new List<SerialPort>();
+        List<SerialPort> SerialPorts = new List<SerialPort>();
     
         public CommandCenter(uint port = 99999)
         {
@@ -48,23 +48,23 @@ namespace TelsaLia
 
             try
             {
-                while (Sports != null && Sports.Count > 0)
+                while (SerialPorts != null && SerialPorts.Count > 0)
                 {
                     try
                     {
-                        Sports[0].Close();
+                        SerialPorts[0].Close();
                     }
                     catch
                     {
 
                     }
 
-                    Sports.RemoveAt(0);
+                    SerialPorts.RemoveAt(0);
                 }
 
-                if(Sports != null)
+                if(SerialPorts != null)
                 {
-                    Sports.Clear();
+                    SerialPorts.Clear();
                 }
             }
             catch
@@ -236,7 +236,7 @@ namespace TelsaLia
             }
             else
             {
-                socket.Send(System.Text.Encoding.UTF8.GetBytes(err));
+                socket.Send(Encoding.UTF8.GetBytes(err));
             }
 
             Logger.log("InitCommand OK");
@@ -278,9 +278,9 @@ namespace TelsaLia
             {
                 try
                 {
-                    if(this.Sports != null)
+                    if(this.SerialPorts != null)
                     {
-                        this.Sports.Remove(port);
+                        this.SerialPorts.Remove(port);
                     }
                     port.Close();
                     port = null;
@@ -292,9 +292,9 @@ namespace TelsaLia
             }
 
             int baudrate = 9600;
-            System.IO.Ports.Parity ParityCheck = Parity.None;
+            Parity ParityCheck = Parity.None;
             int dataBits = 8;
-            System.IO.Ports.StopBits stopBits = StopBits.One;
+            StopBits stopBits = StopBits.One;
             if (int.TryParse(parameters[1], out baudrate) == false)
             {
                 err = "Invalid baudrate:" + parameters[1];
@@ -364,13 +364,13 @@ namespace TelsaLia
             try
             {
                 port = new SerialPort("com" + port_index.ToString(), baudrate, ParityCheck, dataBits, stopBits);
-                port.Encoding = System.Text.Encoding.UTF8;
-                port.Handshake = System.IO.Ports.Handshake.None;
+                port.Encoding = Encoding.UTF8;
+                port.Handshake = Handshake.None;
                 port.DtrEnable = true;
                 port.RtsEnable = true;
-                if(this.Sports != null)
+                if(this.SerialPorts != null)
                 {
-                    this.Sports.Add(port);
+                    this.SerialPorts.Add(port);
                 }
             }
             catch (Exception e)
@@ -471,7 +471,7 @@ namespace TelsaLia
             {
                 port.Read( data , 0, sz);
 
-                string txt = System.Text.Encoding.UTF8.GetString(data);
+                string txt = Encoding.UTF8.GetString(data);
                 if (socket == null)
                 {
                     Console.WriteLine(txt);
@@ -714,7 +714,7 @@ namespace TelsaLia
             {
                 port.Read(data, 0, sz);
 
-                string txt = System.Text.Encoding.UTF8.GetString(data);
+                string txt = Encoding.UTF8.GetString(data);
 
                 int at = txt.IndexOf(eof, StringComparison.Ordinal);
                 if (at >= 0)
@@ -731,7 +731,7 @@ namespace TelsaLia
                 }
                 else
                 {
-                    socket.Send(System.Text.Encoding.UTF8.GetBytes(txt));
+                    socket.Send(Encoding.UTF8.GetBytes(txt));
                 }
 
                 Logger.ack(txt);
@@ -843,7 +843,7 @@ namespace TelsaLia
             if (offset >= sz) return;
             if (offset + child_size > sz) return;
 
-            string ret = System.Text.Encoding.UTF8.GetString(buf, (int)offset, (int)child_size);
+            string ret = Encoding.UTF8.GetString(buf, (int)offset, (int)child_size);
 
 
             if (socket == null)
@@ -852,7 +852,7 @@ namespace TelsaLia
             }
             else
             {
-                socket.Send(System.Text.Encoding.UTF8.GetBytes(ret));
+                socket.Send(Encoding.UTF8.GetBytes(ret));
             }
 
             Logger.ack(ret);
@@ -954,7 +954,7 @@ namespace TelsaLia
             }
             else
             {
-                socket.Send(System.Text.Encoding.UTF8.GetBytes(reply));
+                socket.Send(Encoding.UTF8.GetBytes(reply));
             }
 
             Logger.ack(reply);
@@ -965,9 +965,9 @@ namespace TelsaLia
         {
             var port_name = "com" + port_index.ToString() ;
 
-            if (this.Sports == null) return null;
+            if (this.SerialPorts == null) return null;
 
-            foreach (var port in this.Sports)
+            foreach (var port in this.SerialPorts)
             {
                 if(string.Compare( port.PortName, port_name , true)== 0)
                 {
