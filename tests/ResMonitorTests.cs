@@ -10,7 +10,7 @@ namespace Tests
 {
     public class ResMonitorTests
     {
-        const string Exe = "008_TmResMonitor/bin/Debug/TmResMonitor.exe";
+        const string Exe = "TmResMonitor/bin/Debug/TmResMonitor.exe";
 
         /// <summary>Runs the monitor until it has printed rows, then ends it with a key.</summary>
         static string[] RunAndReadCsv(string workDir, string csvFolder)
