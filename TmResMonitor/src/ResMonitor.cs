@@ -6,7 +6,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.NetworkInformation;
-using c = System.Console;
 
 namespace TmResMonitor
 {
@@ -110,7 +109,7 @@ namespace TmResMonitor
             // Created before the header is written so the logger has a place for its first file.
             PublicFUN.CreateDirectory(LOG_FOLDER, false, 5000);
 
-            c.WriteLine(LOG_FOLDER);
+            Console.WriteLine(LOG_FOLDER);
 
             if (res_monitor_process_name_list == null)
             {
@@ -662,15 +661,15 @@ namespace TmResMonitor
                         int wait_period = (int)(1200 - waitSW.ElapsedMilliseconds);
                         if (wait_period >= 1000)
                         {
-                            System.Threading.Thread.Sleep(1000);
+                            Thread.Sleep(1000);
                         }
                         else if (wait_period < 500)
                         {
-                            System.Threading.Thread.Sleep(500);
+                            Thread.Sleep(500);
                         }
                         else
                         {
-                            System.Threading.Thread.Sleep(wait_period);
+                            Thread.Sleep(wait_period);
                         }
                         waitSW.Restart();
 
@@ -846,7 +845,7 @@ namespace TmResMonitor
 
         private bool GetSleep()
         {
-            System.Threading.Thread.Sleep(30);
+            Thread.Sleep(30);
             if (_res_exit_event) return true;
             return false;
         }
@@ -860,38 +859,37 @@ namespace TmResMonitor
                 // stopping and the row is dropped.
                 if (GetSleep()) return;
 
-                string v1;
-                v1 = GetCpuUsed("!", process_infos);
+                string isr_part = GetCpuUsed("!", process_infos);
                 int isr_from = 0;
                 // A failed or empty read parses as 0, so the ISR column is the sum of DPC and
                 // interrupt time with any missing part counted as zero.
-                int.TryParse(v1, out isr_from);
+                int.TryParse(isr_part, out isr_from);
 
                 if (GetSleep()) return;
-                v1 = GetCpuUsed("@", process_infos);
+                isr_part = GetCpuUsed("@", process_infos);
                 int isr_to = 0;
-                int.TryParse(v1, out isr_to);
+                int.TryParse(isr_part, out isr_to);
                 int isr = isr_from + isr_to;
 
                 if (GetSleep()) return;
-                string v2 = GetCpuUsed("#", process_infos);
+                string cpu_total = GetCpuUsed("#", process_infos);
                 if (GetSleep()) return;
 
-                string v3 = GetRamUsed("#");
+                string ram_available = GetRamUsed("#");
                 if (GetSleep()) return;
-                string v4 = GetRamUsed("!");
+                string commit_limit = GetRamUsed("!");
                 if (GetSleep()) return;
-                string v5 = GetRamUsed("@");
+                string committed_bytes = GetRamUsed("@");
 
-                // v6 and v7 are sized to the process list, and every entry starts empty so the
-                // column count always matches the header built in the constructor.
-                string[] v6 = new string[res_monitor_process_name_list.Count];
-                string[] v7 = new string[res_monitor_process_name_list.Count];
+                // process_cpu and process_ram are sized to the process list, and every entry starts empty
+                // so the column count always matches the header built in the constructor.
+                string[] process_cpu = new string[res_monitor_process_name_list.Count];
+                string[] process_ram = new string[res_monitor_process_name_list.Count];
 
                 for (int i = 0; i < res_monitor_process_name_list.Count; i++)
                 {
-                    v6[i] = String.Empty;
-                    v7[i] = String.Empty;
+                    process_cpu[i] = String.Empty;
+                    process_ram[i] = String.Empty;
 
                     if (!String.IsNullOrEmpty(res_monitor_process_name_list[i]))
                     {
@@ -900,9 +898,9 @@ namespace TmResMonitor
                             string pname = res_monitor_process_name_list[i];
 
                             if (GetSleep()) return;
-                            v6[i] = GetCpuUsed(pname, process_infos);
+                            process_cpu[i] = GetCpuUsed(pname, process_infos);
                             if (GetSleep()) return;
-                            v7[i] = GetRamUsed(pname, process_infos);
+                            process_ram[i] = GetRamUsed(pname, process_infos);
                         }
                         catch { }
                     }
@@ -930,22 +928,22 @@ namespace TmResMonitor
                 if (GetSleep()) return;
 
                 StringBuilder sb = new StringBuilder();
-                sb.Append(v2.ToString());
+                sb.Append(cpu_total);
                 sb.Append(",");
-                sb.Append(v3.ToString());
+                sb.Append(ram_available);
                 sb.Append(",");
-                sb.Append(v4.ToString());
+                sb.Append(commit_limit);
                 sb.Append(",");
-                sb.Append(v5.ToString());
+                sb.Append(committed_bytes);
                 sb.Append(",");
                 sb.Append(isr.ToString());
 
                 for (int i = 0; i < res_monitor_process_name_list.Count; i++)
                 {
                     sb.Append(",");
-                    sb.Append(v6[i]);
+                    sb.Append(process_cpu[i]);
                     sb.Append(",");
-                    sb.Append(v7[i]);
+                    sb.Append(process_ram[i]);
                 }
 
                 for (int i = 0; i < res_monitor_adapter_name_list.Count; i++)
@@ -1014,7 +1012,7 @@ namespace TmResMonitor
                         event_sb.Append(LogData);
                     }
 
-                    c.Write(logMsg);
+                    Console.Write(logMsg);
                 }
             }
             catch { }

@@ -298,9 +298,9 @@ namespace TmResMonitor
                     if (!File.Exists(_file_name))
                     {
                         // 開啟檔案
-                        using (var _fs1 = new FileStream(_file_name, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                        using (var _fs = new FileStream(_file_name, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                         {
-                            using (var _writer = new StreamWriter(_fs1))
+                            using (var _writer = new StreamWriter(_fs))
                             {
                                 try
                                 {
@@ -372,9 +372,9 @@ namespace TmResMonitor
 
                     // 開啟檔案
                     var _mode = (append == 1) ? FileMode.Append : FileMode.Create;
-                    using (var _fs1 = new FileStream(_file_name, _mode, FileAccess.Write, FileShare.ReadWrite))
+                    using (var _fs = new FileStream(_file_name, _mode, FileAccess.Write, FileShare.ReadWrite))
                     {
-                        using (var _writer = new StreamWriter(_fs1))
+                        using (var _writer = new StreamWriter(_fs))
                         {
                             try
                             {
