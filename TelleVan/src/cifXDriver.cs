@@ -208,13 +208,13 @@ namespace TelleVan
             ManagementScope scope = new ManagementScope(@"\\.\ROOT\cimv2");
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_PnPEntity");
             using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-            using ManagementObjectCollection monitors = searcher.Get();
+            using ManagementObjectCollection devices = searcher.Get();
 
-            foreach (var monitor in monitors)
+            foreach (var device in devices)
             {
                 // Matches any Plug and Play device whose name contains "cifX", so any such device
                 // makes this true.
-                if (monitor["Name"] != null && monitor["Name"].ToString().Contains(sCIFX))
+                if (device["Name"] != null && device["Name"].ToString().Contains(sCIFX))
                 {
                     return true;
                 }
@@ -313,7 +313,7 @@ namespace TelleVan
 
         #endregion cifX FW start-up Function
 
-        #region (1)
+        #region Driver open
         //Open a new cifX user driver session as an instance of 
         //CCIFXUserApi for the given instance name. 
         private bool DriverOpen(ref string errMsg)
@@ -346,9 +346,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (1)
+        #endregion Driver open
 
-        #region (2)
+        #region Driver close
         //Close an open cifX user driver session. 
         private bool DriverClose(ref string errMsg)
         {
@@ -380,9 +380,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (2)
+        #endregion Driver close
 
-        #region (3)
+        #region Driver information
         //Get the drivers information
         private bool GetDriverInfo(ref string errMsg)
         {
@@ -417,9 +417,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (3)
+        #endregion Driver information
 
-        #region (4)
+        #region Board and channel enumeration
         /// <summary>
         /// 20170608
         /// Enumerates all boards which are provided by the driver and returns the number of total boards. 
@@ -595,9 +595,9 @@ namespace TelleVan
 
             return true;
         }
-        #endregion (4)
+        #endregion Board and channel enumeration
 
-        #region (5)
+        #region Device restart
         /// <summary>
         /// After this function is called the device is set to its startup state. 
         /// Each running operation will be interrupted with a reset command.
@@ -638,7 +638,7 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (5)
+        #endregion Device restart
 
         /// <summary>
         /// Unknown type bytes are reported as RESERVED, the same as the reserved constant.
@@ -666,7 +666,7 @@ namespace TelleVan
             }
         }
 
-        #region (6)
+        #region System device open and close
         private bool SysDeviceOpen(ref string errMsg)
         {
             bool bRet = true;
@@ -732,9 +732,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (6)
+        #endregion System device open and close
 
-        #region (7)
+        #region System device information
         // CIFX_INFO_CMD_SYSTEM_INFORMATION
         private bool GetSystemGenericInformation(ref string errMsg)
         {
@@ -936,9 +936,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (7)
+        #endregion System device information
 
-        #region (8)
+        #region System device reset
         private bool SysDeviceReset(ref string errMsg)
         {
             bool bRet = true;
@@ -968,9 +968,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (8)
+        #endregion System device reset
 
-        #region (9)
+        #region System device files
         //This services provides functionality to iterate through all existing files in the systemdevice file system. 
         private bool GetSysDeviceFile(ref string errMsg)
         {
@@ -1210,9 +1210,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (9)
+        #endregion System device files
 
-        #region (10)
+        #region Channel open and close
         private bool ChannelOpen(ref string errMsg)
         {
             bool bRet = true;
@@ -1277,9 +1277,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (10)
+        #endregion Channel open and close
 
-        #region (11)
+        #region Channel files and reset
         //This services provides functionality to iterate through all existing files in the channel file system.
         private bool GetChannelFile(ref string errMsg)
         {
@@ -1542,9 +1542,9 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (11)
+        #endregion Channel files and reset
 
-        #region (12)
+        #region Channel information and state
         //The function fills the CHANNEL_INFORMATION structure with information about the given communication channel.
         private bool GetChannelInfo(ref string errMsg, bool IsShowInfo)
         {
@@ -1869,7 +1869,7 @@ namespace TelleVan
 
             return bRet;
         }
-        #endregion (12)
+        #endregion Channel information and state
 
         #region IO Data
         /// <summary>
